@@ -8,6 +8,7 @@ namespace Revit2019
         /// <summary>
         /// Values follow declaration order, so Project is 0 and None is 3.
         /// </summary>
-        None
+        None,
+        Revit2019
     }
 }

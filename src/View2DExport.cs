@@ -170,8 +170,8 @@ namespace Revit2019
                             view2DInfo.name = string.Format("{0}-{1}", Path.GetFileNameWithoutExtension(document.PathName), view.ViewName);
                             view2DInfo.FileFullPath = svgFilePath;
                             // Anything that is not a floor plan, here sections, is tagged
-                            // CeilingPlan.
-                            view2DInfo.exportFileType = (view.ViewType == ViewType.FloorPlan) ? ExportFileType.FloorPlan : ExportFileType.CeilingPlan;
+                            // SectionPlan.
+                            view2DInfo.exportFileType = (view.ViewType == ViewType.FloorPlan) ? ExportFileType.FloorPlan : ExportFileType.SectionPlan;
                             exportedView2DInfoList.Add(view2DInfo);
 
                             if (view.ViewType == ViewType.FloorPlan)

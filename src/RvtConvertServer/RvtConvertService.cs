@@ -92,6 +92,12 @@ namespace Revit2019.RvtConvertServer
         {
             lock (objLockV)
             {
+                if (null != netManager)
+                {
+                    netManager.Stop();
+                }
+                netManager = null;
+                worker = null;
             }
         }
 
@@ -112,9 +118,9 @@ namespace Revit2019.RvtConvertServer
         }
 
 
-        public void OnNetworkReceive(NetPeer peer, NetDataReader reader, DeliveryMethod deliveryMethod)
+        public void OnNetworkReceive(NetPeer peer, NetDataReader reader, byte channel, DeliveryMethod deliveryMethod)
         {
-            string json = Encoding.UTF8.GetString(reader.Data, 0, reader.Data.Length);
+            string json = Encoding.UTF8.GetString(reader.RawData, reader.UserDataOffset, reader.UserDataSize);
             if (string.IsNullOrEmpty(json)) return;
 
             // A first pass reads only CommandType. The concrete type is then deserialized from the
