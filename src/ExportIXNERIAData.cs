@@ -640,11 +640,11 @@ namespace Revit2019
             // one-to-one with Positions.
             foreach (List<XYZ> current4 in list)
             {
-                // The running sum is reset by assignment in the other branches, but here it
-                // continues from the previous point's result; the order of these branches matters
-                // when changing this loop.
+                // Every branch starts the point's normal afresh, so no point's result carries into
+                // the next.
                 if (current4.Count > 1)
                 {
+                    zero = XYZ.Zero;
                     foreach (XYZ current5 in current4)
                     {
                         zero += current5;

@@ -23,6 +23,8 @@ namespace Revit2019.Util
                 Progress = progressHandler,
                 ProgressInterval = new TimeSpan(0, 0, 1)
             });
+            // Empty folders such as planview/ are kept in the archive.
+            fastZip.CreateEmptyDirectories = true;
             string ss = null;
             // Subfolders are included, and the null filter adds every file.
             fastZip.CreateZip(zipFile, inputPath, true, ss);
@@ -41,6 +43,7 @@ namespace Revit2019.Util
                 Progress = progressHandler,
                 ProgressInterval = timeSpan
             });
+            fastZip.CreateEmptyDirectories = true;
             string ss = null;
             fastZip.CreateZip(zipFile, inputPath, true, ss);
         }
