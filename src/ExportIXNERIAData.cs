@@ -125,8 +125,12 @@ namespace Revit2019
             project.Files = list_5;
             jsonFileWriter_0.WriteProject(project);
             this.method_21();
-            iconvertCallBack_0.SetMessage("导出空间");
-            WriteSpace();
+            if (Settings.IsExportSpace)
+            {
+                iconvertCallBack_0.SetMessage("导出空间");
+                WriteSpace();
+                new ExportRoom(document_0, iconvertCallBack_0, jsonFileWriter_0).WriteRoom();
+            }
             jsonFileWriter_0.Finish();
             textureTool_0.Clear();
         }

@@ -29,11 +29,25 @@ namespace Revit2019.Model
         public List<string> Elements { get; set; }//构件
         public List<IXNERIAParameterGroup> ParameterGroups { get; set; }//属性
 
+        public ExportRoom()
+        {
+            Elements = new List<string>();
+            ParameterGroups = new List<IXNERIAParameterGroup>();
+        }
+
+        public ExportRoom(Document doc, IConvertCallBack convertCallBack, JsonFileWriter jsonFileWriter) : this()
+        {
+            m_Doc = doc;
+            m_ICa = convertCallBack;
+            m_JsonW = jsonFileWriter;
+            m_ParameterGroupDic = new Dictionary<BuiltInParameterGroup, string>();
+        }
+
         /// <summary>
         /// Rooms whose geometry cannot be calculated, whose solid is empty, or that yield no
         /// triangles are skipped without being written.
         /// </summary>
-        private void WriteRoom()
+        public void WriteRoom()
         {
             m_ICa.SetMessage("获取房间信息");
             RoomFilter roomFilter = new RoomFilter();

@@ -51,6 +51,34 @@ namespace Revit2019.Tests
             Assert.Equal(new[] { "墙", "基本墙", "墙1" }, wallProperties["ParameterGroups"][0]["Parameters"].Select(p => (string)p["Value"]));
             Assert.Equal("3.048", (string)wallProperties["ParameterGroups"][1]["Parameters"][0]["Value"]);
             Assert.Equal("7", (string)wallProperties["ParameterGroups"][3]["Parameters"][0]["Value"]);
+            Assert.Empty(package.Records("spaceinfo.json"));
+            Assert.Empty(package.Records("roominfo.json"));
+        }
+
+        [Fact]
+        public void RibbonButton_WithSpacesTicked_WritesTheSpaceAndTheRoom()
+        {
+            string folder = Revit.CopyModels();
+            Revit.PressExportButton(Revit.Open(folder), form => form.IsExportSpace = true, out Result result);
+            Assert.Equal(Result.Succeeded, result);
+
+            Package package = new Package(Path.Combine(folder, "model.zip"));
+            JObject space = Assert.Single(package.Records("spaceinfo.json"));
+            JObject room = Assert.Single(package.Records("roominfo.json"));
+            Assert.Equal(new[] { "S1", "一层", "办公室", "一层" }, new[] { space["SpaceName"], space["LevelName"], room["RoomName"], room["LevelName"] }.Select(v => (string)v));
+            foreach (JObject box in new[] { space, room })
+            {
+                // A box: 12 triangles, its 8 corners stored once.
+                Assert.Equal(24, box["Positions"].Count());
+                Assert.Equal(36, box["Indices"].Count());
+                Assert.Equal(Enumerable.Range(0, 8), box["Indices"].Select(i => (int)i).Distinct().OrderBy(i => i));
+            }
+            Assert.Equal(new double[] { 10, 15 }, space["Positions"].Where((v, i) => i % 3 == 0).Select(v => (double)v).Distinct().OrderBy(v => v));
+            Assert.Equal(new double[] { 0, 5 }, room["Positions"].Where((v, i) => i % 3 == 0).Select(v => (double)v).Distinct().OrderBy(v => v));
+            Assert.Equal(new[] { "wall-101", "desk-103" }, space["Elements"].Select(e => (string)e));
+            Assert.Equal(new[] { "wall-101", "desk-102" }, room["Elements"].Select(e => (string)e));
+            Assert.Equal("尺寸标注 面积 25", string.Join(" ", space["ParameterGroups"][0]["Name"], space["ParameterGroups"][0]["Parameters"][0]["Name"], space["ParameterGroups"][0]["Parameters"][0]["Value"]));
+            Assert.Equal("标识数据 编号 R1", string.Join(" ", room["ParameterGroups"][0]["Name"], room["ParameterGroups"][0]["Parameters"][0]["Name"], room["ParameterGroups"][0]["Parameters"][0]["Value"]));
         }
     
         [Fact]

@@ -124,6 +124,8 @@ namespace Revit2019.Tests
             Package package = new Package(bimzip2File);
             Assert.Contains(package.Records("property_1.json"), p => (bool)p["IsElementType"] && (int)p["ElementId"] == 41);
             Assert.Equal(new double[] { 10, 20, 1 }, package.Geometries(101).Single()["Transform"].Skip(12).Take(3).Select(v => (double)v));
+            Assert.Empty(package.Records("spaceinfo.json"));
+            Assert.Empty(package.Records("roominfo.json"));
             Assert.Equal(new[] { bimzip2File }, Directory.GetFileSystemEntries(Path.GetDirectoryName(bimzip2File)));
         }
 
