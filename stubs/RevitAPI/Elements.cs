@@ -26,7 +26,6 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) { return !(a == b); }
         public override bool Equals(object obj) { return obj is ElementId other && other.IntegerValue == IntegerValue; }
         public override int GetHashCode() { return IntegerValue; }
-        public override string ToString() { return IntegerValue.ToString(CultureInfo.InvariantCulture); }
     }
 
     public enum BuiltInCategory
@@ -74,11 +73,7 @@ namespace Autodesk.Revit.DB
         INVALID = -1,
         PG_CONSTRAINTS,
         PG_GEOMETRY,
-        PG_IDENTITY_DATA,
-        PG_MATERIALS,
-        PG_PHASING,
-        PG_TEXT,
-        PG_DATA
+        PG_IDENTITY_DATA
     }
 
     public enum StorageType
@@ -97,10 +92,7 @@ namespace Autodesk.Revit.DB
         Integer,
         Number,
         Length,
-        Area,
-        Volume,
         Angle,
-        YesNo,
         Force,
         Moment
     }
@@ -109,10 +101,7 @@ namespace Autodesk.Revit.DB
     {
         UT_Undefined,
         UT_Length,
-        UT_Area,
-        UT_Volume,
-        UT_Angle,
-        UT_Number
+        UT_Area
     }
 
     public enum DisplayUnitType
@@ -180,11 +169,7 @@ namespace Autodesk.Revit.DB
         {
             { BuiltInParameterGroup.PG_CONSTRAINTS, "限制条件" },
             { BuiltInParameterGroup.PG_GEOMETRY, "尺寸标注" },
-            { BuiltInParameterGroup.PG_IDENTITY_DATA, "标识数据" },
-            { BuiltInParameterGroup.PG_MATERIALS, "材质和装饰" },
-            { BuiltInParameterGroup.PG_PHASING, "阶段化" },
-            { BuiltInParameterGroup.PG_TEXT, "文字" },
-            { BuiltInParameterGroup.PG_DATA, "数据" }
+            { BuiltInParameterGroup.PG_IDENTITY_DATA, "标识数据" }
         };
 
         public static string GetLabelFor(BuiltInParameterGroup group)
@@ -400,9 +385,7 @@ namespace Autodesk.Revit.DB
     public enum ExternalFileReferenceType
     {
         CADLink,
-        DWFMarkup,
-        RevitLink,
-        KeynoteTable
+        RevitLink
     }
 
     public class ExternalFileReference

@@ -32,17 +32,13 @@ namespace Autodesk.Revit.UI
 {
     public enum Result
     {
-        Cancelled = -1,
-        Succeeded = 0,
-        Failed = 1
+        Succeeded,
+        Failed
     }
 
     public enum TaskDialogResult
     {
         None = 0,
-        Ok = 1,
-        Cancel = 2,
-        Yes = 6,
         No = 7,
         Close = 8
     }

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ZoomFitType { FitToPage, Zoom }
-    public enum ExportRange { VisibleRegionOfCurrentView, CurrentView, SetOfViews }
-    public enum FitDirectionType { Horizontal, Vertical }
-    public enum ImageFileType { BMP, JPEGLossless, PNG }
-    public enum ImageResolution { DPI_72, DPI_150, DPI_300, DPI_600 }
-    public enum DWFImageFormat { Default, Lossless, Lossy }
+    public enum ZoomFitType { FitToPage }
+    public enum ExportRange { SetOfViews }
+    public enum FitDirectionType { Horizontal }
+    public enum ImageFileType { PNG }
+    public enum ImageResolution { DPI_300 }
+    public enum DWFImageFormat { Default, Lossless }
 
     public class ImageExportOptions
     {

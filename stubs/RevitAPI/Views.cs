@@ -6,10 +6,7 @@ namespace Autodesk.Revit.DB
 {
     public enum ViewType
     {
-        Undefined,
         FloorPlan,
-        CeilingPlan,
-        Elevation,
         ThreeD,
         Section
     }
@@ -25,9 +22,7 @@ namespace Autodesk.Revit.DB
     public enum ViewFamily
     {
         Invalid,
-        ThreeDimensional,
-        FloorPlan,
-        Section
+        ThreeDimensional
     }
 
     public class ViewFamilyType : ElementType
