@@ -260,6 +260,8 @@ namespace Autodesk.Revit.ApplicationServices
 
     public class Application
     {
+        internal Document ActiveDocument { get; set; }
+
         public string VersionName { get { return "Autodesk Revit 2019"; } }
 
         public Document OpenDocumentFile(string modelPathName)

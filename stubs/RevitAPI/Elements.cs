@@ -249,7 +249,7 @@ namespace Autodesk.Revit.DB
         public Document Document { get; internal set; }
         public ElementId Id { get; internal set; }
         public string UniqueId { get; internal set; }
-        public virtual string Name { get; set; }
+        public string Name { get; set; }
         public Category Category { get; internal set; }
         public ElementId LevelId { get; internal set; } = ElementId.InvalidElementId;
         public bool ViewSpecific { get { return false; } }

@@ -123,10 +123,12 @@ namespace Autodesk.Revit.UI
 
     public class UIApplication
     {
-        private static UIDocument _activeUIDocument;
-
         public Application Application { get; private set; }
-        public UIDocument ActiveUIDocument { get { return _activeUIDocument; } }
+
+        public UIDocument ActiveUIDocument
+        {
+            get { return Application.ActiveDocument == null ? null : new UIDocument(Application.ActiveDocument); }
+        }
 
         public event EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
         public event EventHandler<IdlingEventArgs> Idling;
@@ -137,12 +139,12 @@ namespace Autodesk.Revit.UI
         }
 
         /// <summary>
-        /// Opens the model and makes it the active document of the session.
+        /// Opens the model and makes it the session's active document.
         /// </summary>
         public UIDocument OpenAndActivateDocument(string modelPathName)
         {
-            _activeUIDocument = new UIDocument(Application.OpenDocumentFile(modelPathName));
-            return _activeUIDocument;
+            Application.ActiveDocument = Application.OpenDocumentFile(modelPathName);
+            return ActiveUIDocument;
         }
     }
 

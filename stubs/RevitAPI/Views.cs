@@ -99,12 +99,10 @@ namespace Autodesk.Revit.DB
     /// </summary>
     public class Transaction : System.IDisposable
     {
-        public string Name { get; private set; }
         public TransactionStatus Status { get; private set; }
 
         public Transaction(Document document, string name)
         {
-            Name = name;
         }
 
         public TransactionStatus Start() { return Status = TransactionStatus.Started; }
