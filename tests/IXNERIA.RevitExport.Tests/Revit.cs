@@ -95,6 +95,10 @@ namespace Revit2019.Tests
             return new Package(Path.Combine(settings.OutputPath, settings.FileName)) { Printed = printed };
         }
 
+        /// <summary>
+        /// Runs action capturing standard output, then waits for the progress dialog, which closes
+        /// on its own thread.
+        /// </summary>
         private static string Printed<T>(Func<T> action, out T result)
         {
             TextWriter output = Console.Out;
@@ -107,6 +111,10 @@ namespace Revit2019.Tests
             finally
             {
                 Console.SetOut(output);
+            }
+            for (int i = 0; i < 100 && Application.OpenForms.Count > 0; i++)
+            {
+                System.Threading.Thread.Sleep(50);
             }
             return printed.ToString();
         }
