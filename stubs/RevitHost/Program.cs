@@ -9,7 +9,8 @@
 //                                port from the user environment, which Mono never has, so the host
 //                                makes the call the handler would make,
 //                                RvtConvertService.GetInstance().StartService(new UIApplication(app), port),
-//                                then raises Idling until the server has gone or a time limit passes.
+//                                then raises Idling until the server has gone (the service's private
+//                                peer field, read by reflection, is cleared) or a time limit passes.
 // Both end with OnShutdown.
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.UI;
