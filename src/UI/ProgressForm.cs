@@ -34,7 +34,7 @@ namespace Revit2019.UI
 
             // LabelText grows its own height to fit wrapped lines, so it keeps room above the
             // button for about three lines.
-            _messageLabel = new LabelText { Location = new Point(12, 12), Size = new Size(376, 20), AutoSize = false };
+            _messageLabel = new LabelText { Text = "准备导出...", Location = new Point(12, 12), Size = new Size(376, 20), AutoSize = false };
             Controls.Add(_messageLabel);
             _cancelButton = new Button { Text = "取消", Location = new Point(313, 80), Size = new Size(75, 25) };
             _cancelButton.Click += CancelButton_Click;
