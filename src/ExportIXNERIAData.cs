@@ -386,7 +386,7 @@ namespace Revit2019
 
         RenderNodeAction IExportContext.OnInstanceBegin(InstanceNode node)
         {
-            FamilySymbol familySymbol = document_0.GetElement(node.GetSymbolId()) as FamilySymbol;
+            FamilySymbol familySymbol = stack_2.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
             transformations_0.PushTransform(node.GetTransform());
             stack_0.Push(new Dictionary<string, ExportGeometry>());
             stack_1.Push(true);
@@ -397,12 +397,11 @@ namespace Revit2019
             return RenderNodeAction.Proceed;
         }
         /// <summary>
-        /// Family symbol lookup uses the host document, not the current link document, so symbols
-        /// from links resolve to null and get a random key.
+        /// Family symbols are looked up in the current document, the link's inside a link.
         /// </summary>
         void IExportContext.OnInstanceEnd(InstanceNode node)
         {
-            FamilySymbol familySymbol = document_0.GetElement(node.GetSymbolId()) as FamilySymbol;
+            FamilySymbol familySymbol = stack_2.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
             string symbolKey = Guid.NewGuid().ToString();
             if (familySymbol != null)
             {
@@ -737,7 +736,7 @@ namespace Revit2019
                 var style = new ExportStyle();
                 style.Id = list_1.Count + 1;
                 style.Name = matId;
-                style.Color = segment.LineProperties.Color.ToExport();
+                style.Color = color.ToExport();
                 style.Transparency = 1 - segment.LineProperties.Transparency;
                 style.LineWidth = segment.LineProperties.LineWidth;
                 jsonFileWriter_0.WriteMaterial(style);

@@ -139,9 +139,9 @@ namespace Revit2019
                 _progressForm.ShowDialog(new JtWindowHandle(hwnd));
             }).Start();
 
-            // The staging folder sits beside the zip and shares its name without extension; any
-            // existing folder of that name is deleted first.
-            string tempDir = Path.Combine(exportSettings.OutputPath, Path.GetFileNameWithoutExtension(exportSettings.FileName));
+            // The staging folder sits beside the zip and is named by a new GUID, so no folder of
+            // the user's is taken for it.
+            string tempDir = Path.Combine(exportSettings.OutputPath, Guid.NewGuid().ToString());
             string IXNERIAFilePath = Path.Combine(exportSettings.OutputPath, exportSettings.FileName);
 
 
@@ -164,8 +164,8 @@ namespace Revit2019
             if (exportSettings.IsExportView2D)
             {
                
-                // A failure in 2D export is swallowed, so the package is still produced with
-                // whatever views were collected first.
+                // A failure in 2D export is shown to the user, and the package is still produced
+                // with whatever views were collected first.
                 try
                 {
                     View2DExport view2DExport = new View2DExport(false);
@@ -203,9 +203,9 @@ namespace Revit2019
                         }
                     }
                 }
-                catch(Exception)
+                catch(Exception e)
                 {
-
+                    CommonTools.ShowMessage("导出图纸失败:" + e.Message);
                 }
             }
            
@@ -213,7 +213,7 @@ namespace Revit2019
 
             ExportIXNERIAData Exporter = new ExportIXNERIAData(_document, _activeView3D, tempDir, categoryInfos, Path.GetFileNameWithoutExtension(IXNERIAFilePath), exportFiles, _progressForm, colorDic);
             Exporter.Settings = exportSettings;
-            CustomExporter customExporter = new CustomExporter(_document, Exporter);
+            using CustomExporter customExporter = new CustomExporter(_document, Exporter);
             // Geometry objects are not sent to the exporter; it receives element and mesh
             // callbacks only.
             customExporter.IncludeGeometricObjects = false;

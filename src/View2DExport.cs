@@ -71,142 +71,147 @@ namespace Revit2019
         public List<View2DInfo> ExportView2D(Document document, UIApplication uiApplication)
         {
             _uiApplication = uiApplication;
-            // Paired with the removal at the end; an exception thrown outside the per-view try
-            // leaves this handler attached.
+            // Paired with the removal in the finally block at the end, so an exception thrown
+            // outside the per-view try leaves no handler attached.
             uiApplication.DialogBoxShowing += new EventHandler<DialogBoxShowingEventArgs>(this.SuppressDialog);
 
 
             List<View2DInfo> exportedView2DInfoList = new List<View2DInfo>();
-            // A fresh GUID folder per call keeps runs from colliding; it is not deleted here, and
-            // the returned paths point into it.
-            string tempDirPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            if (!Directory.Exists(tempDirPath))
-                Directory.CreateDirectory(tempDirPath);
-            View originalView = null;
-            if (!_autoExport)
-                originalView = uiApplication.ActiveUIDocument.ActiveView;
-            ViewSet plansViewSet = this.GetExportableViews(document, uiApplication);
-            ViewSet tempViewSet = new ViewSet();
-            // The transaction is only opened to allow exporting and is always rolled back, so the
-            // document is left unchanged.
-            using (Transaction transaction = new Transaction(document, "SetParameter"))
+            try
             {
-                transaction.Start();
-                foreach (View view in plansViewSet)
+                // A fresh GUID folder per call keeps runs from colliding; it is not deleted here, and
+                // the returned paths point into it.
+                string tempDirPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                if (!Directory.Exists(tempDirPath))
+                    Directory.CreateDirectory(tempDirPath);
+                View originalView = null;
+                if (!_autoExport)
+                    originalView = uiApplication.ActiveUIDocument.ActiveView;
+                ViewSet plansViewSet = this.GetExportableViews(document, uiApplication);
+                ViewSet tempViewSet = new ViewSet();
+                // The transaction is only opened to allow exporting and is always rolled back, so the
+                // document is left unchanged.
+                using (Transaction transaction = new Transaction(document, "SetParameter"))
                 {
-                    // Reused set holding exactly one view, so each DWF export contains a single
-                    // view.
-                    tempViewSet.Clear();
-                    tempViewSet.Insert(view);
-                    // Any failure for one view is swallowed and that view is simply left out of
-                    // the result.
-                    try {
-                        //构件Id json
-                        var elements = new FilteredElementCollector(document, view.Id)
-                                    .WhereElementIsNotElementType().ToList();
-                        var elementInfos = new List<ElemetInfo>();
-                        foreach (var item in elements)
-                            elementInfos.Add(new ElemetInfo
-                            {
-                                elementId = item.Id.IntegerValue,
-                                elementGuid = item.UniqueId
-                            });
-                      var elementJson= JsonConvert.SerializeObject(elementInfos);
-
-                        // Each view gets its own subfolder because the image and DWF exports use
-                        // fixed names ("image", "IXNERIA") that would clash otherwise.
-                        string tempDirPath1 = Path.Combine(tempDirPath, Guid.NewGuid().ToString());
-                        if (!Directory.Exists(tempDirPath1))
-                            Directory.CreateDirectory(tempDirPath1);
-                        // Example: "Tower.rvt", floor plan "L1" gives "Tower-FloorPlan-L1". A view
-                        // name with characters invalid in paths makes the file calls throw and the
-                        // view is skipped.
-                        string fileName = string.Format("{0}-{1}-{2}", Path.GetFileNameWithoutExtension(document.PathName), view.ViewType, view.ViewName);
-                        string dwfFilePath = Path.Combine(tempDirPath1, string.Format("{0}.dwf", fileName));
-                        string svgFilePath = Path.Combine(tempDirPath1, string.Format("{0}.svg", fileName));
-                        string thumbnailImagePath = Path.Combine(tempDirPath1, string.Format("{0}.png", fileName));
-                        string colorFilePath = Path.Combine(tempDirPath1, string.Format("{0}.json", fileName));
-
-                        ImageExportOptions exportImage = new ImageExportOptions();
-                        exportImage.ZoomType = ZoomFitType.FitToPage;
-                        exportImage.SetViewsAndSheets(new List<ElementId> {
-                       view.Id
-                     });
-                        exportImage.ExportRange = ExportRange.SetOfViews;
-                        exportImage.FilePath = Path.Combine(tempDirPath1, "image");
-                        exportImage.FitDirection = FitDirectionType.Horizontal;
-                        exportImage.HLRandWFViewsFileType = ImageFileType.PNG;
-                        exportImage.ShadowViewsFileType = ImageFileType.PNG;
-                        exportImage.ImageResolution = ImageResolution.DPI_300;
-
-                        document.ExportImage(exportImage);
-
-                        // The image export names the file as the "image" prefix plus the name from
-                        // GetFileName; it is renamed to the per-view thumbnail path.
-                        System.IO.File.Move(Path.Combine(tempDirPath1, string.Format("image{0}.png", ImageExportOptions.GetFileName(document, view.Id))), thumbnailImagePath);
-
-                        DWFExportOptions dwfExportOptions = new DWFExportOptions();
-                        Parameter viewDetailLevel = view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL);
-                        // A value cannot equal both Coarse and Undefined, so this test is always
-                        // false and Lossless is always chosen.
-                        if (viewDetailLevel.AsInteger() == (int)ViewDetailLevel.Coarse && viewDetailLevel.AsInteger() == (int)ViewDetailLevel.Undefined)
-                            dwfExportOptions.ImageFormat = DWFImageFormat.Default;
-                        else
-                            dwfExportOptions.ImageFormat = DWFImageFormat.Lossless;
-                        dwfExportOptions.ExportObjectData = true;
-                        dwfExportOptions.ExportTexture = false;
-                        document.Export(tempDirPath1, "IXNERIA", tempViewSet, dwfExportOptions);
-
-                        // File.Copy throws if the target exists; the fresh subfolder keeps it
-                        // absent.
-                        File.Copy(Path.Combine(tempDirPath1, "IXNERIA.dwf"), dwfFilePath);
-
-                        // The native call returns 0 on success; the last argument is the path it
-                        // writes the room-colour JSON to, read back below for floor plans.
-                        if (File.Exists(dwfFilePath) && GetView2DSvg(dwfFilePath, svgFilePath, elementJson, colorFilePath) == 0)
-                        {
-                            View2DInfo view2DInfo = new View2DInfo();
-                            view2DInfo.Thumbnail = thumbnailImagePath;
-                            view2DInfo.name = string.Format("{0}-{1}", Path.GetFileNameWithoutExtension(document.PathName), view.ViewName);
-                            view2DInfo.FileFullPath = svgFilePath;
-                            // Anything that is not a floor plan, here sections, is tagged
-                            // SectionPlan.
-                            view2DInfo.exportFileType = (view.ViewType == ViewType.FloorPlan) ? ExportFileType.FloorPlan : ExportFileType.SectionPlan;
-                            exportedView2DInfoList.Add(view2DInfo);
-
-                            if (view.ViewType == ViewType.FloorPlan)
-                            {
-                                Level level = view.GenLevel;
-                                if (level != null)
+                    transaction.Start();
+                    foreach (View view in plansViewSet)
+                    {
+                        // Reused set holding exactly one view, so each DWF export contains a single
+                        // view.
+                        tempViewSet.Clear();
+                        tempViewSet.Insert(view);
+                        // Any failure for one view is swallowed and that view is simply left out of
+                        // the result.
+                        try {
+                            //构件Id json
+                            var elements = new FilteredElementCollector(document, view.Id)
+                                        .WhereElementIsNotElementType().ToList();
+                            var elementInfos = new List<ElemetInfo>();
+                            foreach (var item in elements)
+                                elementInfos.Add(new ElemetInfo
                                 {
-                                    if (File.Exists(colorFilePath))
-                                    {
-                                        RoomColor roomColor = JsonConvert.DeserializeObject<RoomColor>(File.ReadAllText(colorFilePath));
+                                    elementId = item.Id.IntegerValue,
+                                    elementGuid = item.UniqueId
+                                });
+                          var elementJson= JsonConvert.SerializeObject(elementInfos);
 
-                                        view2DInfo.levelElementId = level.Id.IntegerValue;
-                                        view2DInfo.roomColor = roomColor;
+                            // Each view gets its own subfolder because the image and DWF exports use
+                            // fixed names ("image", "IXNERIA") that would clash otherwise.
+                            string tempDirPath1 = Path.Combine(tempDirPath, Guid.NewGuid().ToString());
+                            if (!Directory.Exists(tempDirPath1))
+                                Directory.CreateDirectory(tempDirPath1);
+                            // Example: "Tower.rvt", floor plan "L1" gives "Tower-FloorPlan-L1". A view
+                            // name with characters invalid in paths makes the file calls throw and the
+                            // view is skipped.
+                            string fileName = string.Format("{0}-{1}-{2}", Path.GetFileNameWithoutExtension(document.PathName), view.ViewType, view.ViewName);
+                            string dwfFilePath = Path.Combine(tempDirPath1, string.Format("{0}.dwf", fileName));
+                            string svgFilePath = Path.Combine(tempDirPath1, string.Format("{0}.svg", fileName));
+                            string thumbnailImagePath = Path.Combine(tempDirPath1, string.Format("{0}.png", fileName));
+                            string colorFilePath = Path.Combine(tempDirPath1, string.Format("{0}.json", fileName));
+
+                            ImageExportOptions exportImage = new ImageExportOptions();
+                            exportImage.ZoomType = ZoomFitType.FitToPage;
+                            exportImage.SetViewsAndSheets(new List<ElementId> {
+                           view.Id
+                         });
+                            exportImage.ExportRange = ExportRange.SetOfViews;
+                            exportImage.FilePath = Path.Combine(tempDirPath1, "image");
+                            exportImage.FitDirection = FitDirectionType.Horizontal;
+                            exportImage.HLRandWFViewsFileType = ImageFileType.PNG;
+                            exportImage.ShadowViewsFileType = ImageFileType.PNG;
+                            exportImage.ImageResolution = ImageResolution.DPI_300;
+
+                            document.ExportImage(exportImage);
+
+                            // The image export names the file as the "image" prefix plus the name from
+                            // GetFileName; it is renamed to the per-view thumbnail path.
+                            System.IO.File.Move(Path.Combine(tempDirPath1, string.Format("image{0}.png", ImageExportOptions.GetFileName(document, view.Id))), thumbnailImagePath);
+
+                            DWFExportOptions dwfExportOptions = new DWFExportOptions();
+                            Parameter viewDetailLevel = view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL);
+                            // Coarse or undefined detail takes the default format, any other Lossless.
+                            if (viewDetailLevel.AsInteger() == (int)ViewDetailLevel.Coarse || viewDetailLevel.AsInteger() == (int)ViewDetailLevel.Undefined)
+                                dwfExportOptions.ImageFormat = DWFImageFormat.Default;
+                            else
+                                dwfExportOptions.ImageFormat = DWFImageFormat.Lossless;
+                            dwfExportOptions.ExportObjectData = true;
+                            dwfExportOptions.ExportTexture = false;
+                            document.Export(tempDirPath1, "IXNERIA", tempViewSet, dwfExportOptions);
+
+                            // File.Copy throws if the target exists; the fresh subfolder keeps it
+                            // absent.
+                            File.Copy(Path.Combine(tempDirPath1, "IXNERIA.dwf"), dwfFilePath);
+
+                            // The native call returns 0 on success; the last argument is the path it
+                            // writes the room-colour JSON to, read back below for floor plans.
+                            if (File.Exists(dwfFilePath) && GetView2DSvg(dwfFilePath, svgFilePath, elementJson, colorFilePath) == 0)
+                            {
+                                View2DInfo view2DInfo = new View2DInfo();
+                                view2DInfo.Thumbnail = thumbnailImagePath;
+                                view2DInfo.name = string.Format("{0}-{1}", Path.GetFileNameWithoutExtension(document.PathName), view.ViewName);
+                                view2DInfo.FileFullPath = svgFilePath;
+                                // Anything that is not a floor plan, here sections, is tagged
+                                // SectionPlan.
+                                view2DInfo.exportFileType = (view.ViewType == ViewType.FloorPlan) ? ExportFileType.FloorPlan : ExportFileType.SectionPlan;
+                                exportedView2DInfoList.Add(view2DInfo);
+
+                                if (view.ViewType == ViewType.FloorPlan)
+                                {
+                                    Level level = view.GenLevel;
+                                    if (level != null)
+                                    {
+                                        if (File.Exists(colorFilePath))
+                                        {
+                                            RoomColor roomColor = JsonConvert.DeserializeObject<RoomColor>(File.ReadAllText(colorFilePath));
+
+                                            view2DInfo.levelElementId = level.Id.IntegerValue;
+                                            view2DInfo.roomColor = roomColor;
+                                        }
                                     }
                                 }
                             }
                         }
+                        catch(Exception)
+                        {
+
+                        }
+
                     }
-                    catch(Exception)
+                    // Rolled back before the original view is restored so no parameter change
+                    // survives.
+                    transaction.RollBack();
+                    if (!_autoExport && originalView != null)
                     {
-
+                        uiApplication.ActiveUIDocument.ActiveView = originalView;
                     }
-
                 }
-                // Rolled back before the original view is restored so no parameter change
-                // survives.
-                transaction.RollBack();
-                if (!_autoExport && originalView != null)
-                {
-                    uiApplication.ActiveUIDocument.ActiveView = originalView;
-                }
+                if (!_autoExport)
+                    uiApplication.Idling += new EventHandler<IdlingEventArgs>(this.CloseActivatedViews);
             }
-            if (!_autoExport)
-                uiApplication.Idling += new EventHandler<IdlingEventArgs>(this.CloseActivatedViews);
-            uiApplication.DialogBoxShowing -= new EventHandler<DialogBoxShowingEventArgs>(this.SuppressDialog);
+            finally
+            {
+                uiApplication.DialogBoxShowing -= new EventHandler<DialogBoxShowingEventArgs>(this.SuppressDialog);
+            }
             return exportedView2DInfoList;
         }
         private void CloseActivatedViews(object sender, IdlingEventArgs e)

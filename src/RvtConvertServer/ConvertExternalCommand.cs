@@ -149,6 +149,7 @@ namespace Revit2019.RvtConvertServer
             catch (Exception e)
             {
                 m_rvtConvertRequest.NotifyConvertMessage(RevitConvertStateEnum.CommandError, e.Message);
+                doc.Close(false);
                 return;
             }
 
@@ -207,6 +208,7 @@ namespace Revit2019.RvtConvertServer
             catch (Exception e)
             {
                 m_rvtConvertRequest.NotifyConvertMessage(RevitConvertStateEnum.CommandError, e.Message);
+                doc.Close(false);
                 return;
             }
 
@@ -240,7 +242,7 @@ namespace Revit2019.RvtConvertServer
                                  "\\" +
                                  Guid.NewGuid().ToString();
 
-                    if (System.IO.Directory.Exists(tempFolder))
+                    if (!System.IO.Directory.Exists(tempFolder))
                         System.IO.Directory.CreateDirectory(tempFolder);
                 }
                 catch (Exception e)
@@ -335,7 +337,7 @@ namespace Revit2019.RvtConvertServer
 
                     // categoryInfos is null when the mapping file is missing next to the add-in
                     // assembly. The export context receives it as it is.
-                    CustomExporter exporter = new CustomExporter(document,
+                    using CustomExporter exporter = new CustomExporter(document,
                         new ExportIXNERIAData(document, view3D, tempFolder, categoryInfos, title, exportFileInfos,
                             new ConvertStateListen(m_rvtConvertRequest), colorDictionary) {Settings = exportSettings});
                     // Geometric objects are not delivered to the context, and an error on one
@@ -344,7 +346,6 @@ namespace Revit2019.RvtConvertServer
                     exporter.ShouldStopOnError = false;
                     exporter.Export(view3D);
                     m_rvtConvertRequest.NotifyConvertMessage(RevitConvertStateEnum.ConvertedToBimzip2);
-                    exporter.Dispose();
                 }
                 catch (Exception e)
                 {

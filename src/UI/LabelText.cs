@@ -32,7 +32,7 @@ namespace Revit2019.UI
             Graphics g = e.Graphics;
             string strToPrint = this.Text;
             System.Drawing.Font whatFont = this.Font;
-            SolidBrush whatColor = new SolidBrush(this.ForeColor);
+            using SolidBrush whatColor = new SolidBrush(this.ForeColor);
             SizeF stringSize = g.MeasureString(this.Text, this.Font);
             int printHeight;
             // Line count is the rounded-up ratio of single-line text width to label width: 250 px
@@ -43,7 +43,7 @@ namespace Revit2019.UI
             this.Height = (int)Convert.ToInt16((stringSize.Height + _lineDistance) * Lines);
             this.AutoSize = false;
             float x = 0.0F;
-            System.Drawing.StringFormat drawFormat = new System.Drawing.StringFormat();
+            using System.Drawing.StringFormat drawFormat = new System.Drawing.StringFormat();
             int L = 1;
             int Index = strToPrint.Length;
             int j;

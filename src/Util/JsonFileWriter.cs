@@ -44,7 +44,7 @@ namespace Revit2019.Util
         private string _templateProp = @"\property_{0}.json";
         private string _projectFile = @"\projectinfo.json";
         private string _revitStructFile = @"\revitstructure.json";
-        private string _roomInfoFile = @"\roominfo.json";
+        private string _roomInfoFile = @"\roomtree.json";
         private string _styleFile = @"\style.json";
         private string _instanceFile = @"\instance.json";
 
@@ -87,20 +87,19 @@ namespace Revit2019.Util
         }
 
         /// <summary>
-        /// Opens each array. AppendAllText creates a missing file but otherwise adds to whatever
-        /// the file already holds.
+        /// Opens each array. WriteAllText replaces whatever a file of that name already holds.
         /// </summary>
         public void Start()
         {
             var text = "[";
-            File.AppendAllText(_elementPath, text);
-            File.AppendAllText(_propertyPath, text);
-            File.AppendAllText(_stylePath, text);
-            File.AppendAllText(_instancePath, text);
-            File.AppendAllText(_geometryPath, text);
+            File.WriteAllText(_elementPath, text);
+            File.WriteAllText(_propertyPath, text);
+            File.WriteAllText(_stylePath, text);
+            File.WriteAllText(_instancePath, text);
+            File.WriteAllText(_geometryPath, text);
 
-            File.AppendAllText(fullSpaceFath, text);
-            File.AppendAllText(fullRoomFath, text);
+            File.WriteAllText(fullSpaceFath, text);
+            File.WriteAllText(fullRoomFath, text);
         }
 
         /// <summary>
@@ -109,15 +108,31 @@ namespace Revit2019.Util
         /// </summary>
         public void Finish()
         {
-            var text = "]";
-            File.AppendAllText(_elementPath, text);
-            File.AppendAllText(_propertyPath, text);
-            File.AppendAllText(_stylePath, text);
-            File.AppendAllText(_instancePath, text);
-            File.AppendAllText(_geometryPath, text);
+            CloseArray(_elementPath);
+            CloseArray(_propertyPath);
+            CloseArray(_stylePath);
+            CloseArray(_instancePath);
+            CloseArray(_geometryPath);
 
-            File.AppendAllText(fullSpaceFath, text);
-            File.AppendAllText(fullRoomFath, text);
+            CloseArray(fullSpaceFath);
+            CloseArray(fullRoomFath);
+        }
+
+        /// <summary>
+        /// Closes an array file: every record is written with a comma after it, so the last comma
+        /// is replaced by the closing bracket.
+        /// </summary>
+        private static void CloseArray(string path)
+        {
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+            {
+                stream.Seek(-1, SeekOrigin.End);
+                if (stream.ReadByte() == ',')
+                {
+                    stream.Seek(-1, SeekOrigin.End);
+                }
+                stream.WriteByte((byte)']');
+            }
         }
 
         public void CopyTextures(ExportStyle exportMat)
@@ -209,10 +224,9 @@ namespace Revit2019.Util
             // array there.
             if (file.Length > _maxFileSize)
             {
-                var text = "]";
-                File.AppendAllText(_elementPath, text);
+                CloseArray(_elementPath);
                 _elementPath = Path.Combine(new string[] { _modelDir + string.Format(_templateEle, _eleFileIndex++) });
-                File.AppendAllText(_elementPath, "[");
+                File.WriteAllText(_elementPath, "[");
             }
 
             //Note:ElementId1,ElementID2,ElementId3...
@@ -245,11 +259,10 @@ namespace Revit2019.Util
 
             if (file.Length > _maxFileSize)
             {
-                string text1 = "]";
-                File.AppendAllText(_propertyPath, text1);
+                CloseArray(_propertyPath);
                 _propertyPath = Path.Combine(new string[] { _modelDir + string.Format(_templateProp, _propFileIndex++) });
                 string text2 = "[";
-                File.AppendAllText(_propertyPath, text2);
+                File.WriteAllText(_propertyPath, text2);
             }
 
             var text = JsonConvert.SerializeObject(properties);
@@ -321,11 +334,10 @@ namespace Revit2019.Util
 
             if (file.Length > _maxFileSize)
             {
-                string text1 = "]";
-                File.AppendAllText(_geometryPath, text1);
+                CloseArray(_geometryPath);
                 _geometryPath = Path.Combine(new string[] { _modelDir + string.Format(_templateGeo, _geoFileIndex++) });
                 string text2 = "[";
-                File.AppendAllText(_geometryPath, text2);
+                File.WriteAllText(_geometryPath, text2);
             }
             // Uses the same bracket stripping as WriteProperties, so each geometry becomes its own
             // array entry.

@@ -16,7 +16,7 @@
 //                   "Meshes": [ { "Material" (absent: none), "Points": [[x, y, z]],
 //                                 "Facets": [[v1, v2, v3]], "Normals": [[x, y, z]] (one: per face,
 //                                 one a point: at each point, else one a facet), "UVs": [[u, v]] } ],
-//                   "Lines": [ { "Start", "End", "Color": [r, g, b], "Width" } ] } ],
+//                   "Lines": [ { "Start", "End", "Color": [r, g, b] (absent: none), "Width" } ] } ],
 //   "Rooms" and "Spaces": [ { "Id", "Name", "Level", "Min": [x, y, z], "Max": [x, y, z],
 //                             "Parameters": [ P ] } ],
 //   "Links": [ { "Id", "Name", "Kind": "RevitLink" | "CADLink", "Path" (a model file, beside this
@@ -169,7 +169,7 @@ namespace Autodesk.Revit.DB
                     JArray color = (JArray)line["Color"];
                     element.Lines.Add(new LineSegment(ToXYZ(line["Start"]), ToXYZ(line["End"]), new LineProperties
                     {
-                        Color = color == null ? new Color(0, 0, 0) : new Color((byte)color[0], (byte)color[1], (byte)color[2]),
+                        Color = color == null ? null : new Color((byte)color[0], (byte)color[1], (byte)color[2]),
                         LineWidth = (double?)line["Width"] ?? 1
                     }));
                 }

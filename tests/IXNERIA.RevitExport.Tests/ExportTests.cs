@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
 using System.Linq;
+using System.Web.Script.Serialization;
 using Xunit;
 
 namespace Revit2019.Tests
@@ -12,13 +13,21 @@ namespace Revit2019.Tests
         [Fact]
         public void RibbonButton_ExportsActive3DViewToZip()
         {
-            string folder = Revit.CopyModels();
+            string folder = Revit.CopyModels(model => ((JObject)model["Elements"][4]["Lines"][0]).Remove("Color"));
             string output = Path.Combine(folder, "out");
-            Directory.CreateDirectory(output);
+            // A folder of the user's named like the zip stays as it is.
+            Directory.CreateDirectory(Path.Combine(output, "model"));
+            File.WriteAllText(Path.Combine(output, "model", "keep.txt"), "");
             Revit.PressExportButton(Revit.Open(folder), form => form.FilePath = output, out Result result);
 
             Assert.Equal(Result.Succeeded, result);
+            Assert.True(File.Exists(Path.Combine(output, "model", "keep.txt")));
             Package package = new Package(Path.Combine(output, "model.zip"));
+            foreach (string name in package.Entries.Keys.Where(n => n.EndsWith(".json")))
+            {
+                // A strict reader, which refuses a comma before a closing bracket.
+                new JavaScriptSerializer().DeserializeObject(System.Text.Encoding.UTF8.GetString(package.Entries[name]));
+            }
             foreach (string name in new[] { "projectinfo.json", "revitstructure.json", "planview/", "model/element_1.json", "model/property_1.json",
                 "model/geometry_1.json", "model/style.json", "model/instance.json", "model/spaceinfo.json", "model/roominfo.json" })
             {
@@ -42,6 +51,9 @@ namespace Revit2019.Tests
             Assert.Equal("tex.png", (string)wallStyle["TextureImage"]);
             Assert.Equal(new[] { 3.0, 4.0, 0.5 }, new[] { (double)wallStyle["ScaleU"], (double)wallStyle["ScaleV"], (double)wallStyle["OffsetU"] });
             Assert.Equal(Math.PI / 2, (double)wallStyle["RotationAngle"], 6);
+            // A line without a colour takes grey.
+            JObject lineStyle = package.Records("style.json").Single(s => (string)s["Name"] == "Line_MaterialNode_128_128_128_0_1000");
+            Assert.Equal(128 / 255.0, (double)lineStyle["Color"][0], 6);
             JObject wallGeometry = package.Geometries(101).Single();
             Assert.Equal(wallStyle["Name"], wallGeometry["MaterialId"]);
             Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 3, 2, 4, 3, 4, 5 }, wallGeometry["Indices"].Select(i => (int)i));

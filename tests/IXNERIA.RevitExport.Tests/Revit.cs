@@ -149,7 +149,7 @@ namespace Revit2019.Tests
         }
 
         /// <summary>
-        /// The model/ array file's records (the writer leaves a comma before the closing bracket).
+        /// The model/ array file's records.
         /// </summary>
         public List<JObject> Records(string name)
         {
