@@ -12,187 +12,187 @@ namespace Revit2019
 {
     public class ExportIXNERIAData : IModelExportContext
     {
-        private readonly Document document_0;
-        private readonly View3D view3D_0;
+        private readonly Document _document;
+        private readonly View3D _view3D;
         public ExportSettings Settings { get; set; }
-        private List<int> list_0;
-        private int int_0;
-        private List<ExportStyle> list_1;
-        private Dictionary<string, List<ExportStyle>> dictionary_0;
-        private readonly Dictionary<int, RoomColor> dictionary_3 = new Dictionary<int, RoomColor>();
-        private List<FamilyInstanceInfo> list_2;
-        private List<ExportSymbolInfo> list_3;
-        private readonly List<CategoryInfo> list_4;
-        private readonly List<ExportFileInfo> list_5;
-        private List<ElementItem> list_6;
-        private List<ExportGeometry> list_7;
-        private Dictionary<string, ExportGeometry> dictionary_1;
-        private Dictionary<string, ExportGeometry> dictionary_2;
-        private Stack<Dictionary<string, ExportGeometry>> stack_0;
-        private string string_0;
-        private int int_1;
-        private Stack<bool> stack_1;
-        private readonly Stack<Document> stack_2;
-        private readonly JsonFileWriter jsonFileWriter_0;
-        private Transformations transformations_0;
-        private readonly IConvertCallBack iconvertCallBack_0;
-        private readonly TextureTool textureTool_0;
-        private readonly string string_1;
-        private Element element_0;
-        private Dictionary<BuiltInParameterGroup, string> dictionary_4;
-        private List<Level> list_8;
-        private List<ExportAxis> list_9;
-        private Stack<List<Level>> stack_3;
-        private bool method_0()
+        private List<int> _exportedElementIds;
+        private int _sameElementCount;
+        private List<ExportStyle> _styles;
+        private Dictionary<string, List<ExportStyle>> _materialStyles;
+        private readonly Dictionary<int, RoomColor> _roomColors = new Dictionary<int, RoomColor>();
+        private List<FamilyInstanceInfo> _familyInstances;
+        private List<ExportSymbolInfo> _symbols;
+        private readonly List<CategoryInfo> _categories;
+        private readonly List<ExportFileInfo> _files;
+        private List<ElementItem> _elementItems;
+        private List<ExportGeometry> _geometries;
+        private Dictionary<string, ExportGeometry> _lineGeometries;
+        private Dictionary<string, ExportGeometry> _elementGeometries;
+        private Stack<Dictionary<string, ExportGeometry>> _instanceGeometries;
+        private string _materialKey;
+        private int _elementId;
+        private Stack<bool> _inInstance;
+        private readonly Stack<Document> _documents;
+        private readonly JsonFileWriter _jsonFileWriter;
+        private Transformations _transformations;
+        private readonly IConvertCallBack _convertCallBack;
+        private readonly TextureTool _textureTool;
+        private readonly string _projectName;
+        private Element _element;
+        private Dictionary<BuiltInParameterGroup, string> _groupLabels;
+        private List<Level> _levels;
+        private List<ExportAxis> _axes;
+        private Stack<List<Level>> _documentLevels;
+        private bool IsInInstance()
         {
-            return stack_1.Peek();
+            return _inInstance.Peek();
         }
 
-        private Dictionary<string, ExportGeometry> method_1()
+        private Dictionary<string, ExportGeometry> CurrentInstanceGeometries()
         {
-            return stack_0.Peek();
+            return _instanceGeometries.Peek();
         }
 
-        private ExportGeometry method_2()
+        private ExportGeometry CurrentElementGeometry()
         {
-            return dictionary_2[string_0];
+            return _elementGeometries[_materialKey];
         }
-        private ExportGeometry method_3()
+        private ExportGeometry CurrentInstanceGeometry()
         {
-            return method_1()[string_0];
+            return CurrentInstanceGeometries()[_materialKey];
         }
         public ExportIXNERIAData(Document doc, View3D view, string path, List<CategoryInfo> categoryList, string projectName, List<ExportFileInfo> filelist, IConvertCallBack convertCallBack, Dictionary<int, RoomColor> colorMap)
         {
-            document_0 = doc;
-            view3D_0 = view;
-            list_4 = categoryList;
-            iconvertCallBack_0 = convertCallBack;
-            string_1 = projectName;
-            stack_2 = new Stack<Document>();
-            textureTool_0 = new TextureTool();
-            jsonFileWriter_0 = new JsonFileWriter(path);
-            list_5 = filelist;
-            dictionary_3 = colorMap;
+            _document = doc;
+            _view3D = view;
+            _categories = categoryList;
+            _convertCallBack = convertCallBack;
+            _projectName = projectName;
+            _documents = new Stack<Document>();
+            _textureTool = new TextureTool();
+            _jsonFileWriter = new JsonFileWriter(path);
+            _files = filelist;
+            _roomColors = colorMap;
         }
-        private int int_2 = 10000000;
+        private int _nextRemappedId = 10000000;
         public int GetSameElementCount()
         {
-            return int_0;
+            return _sameElementCount;
         }
         bool IExportContext.Start()
         {
-            int_5 = 1;
-            int_0 = 0;
-            list_0 = new List<int>();
-            list_1 = new List<ExportStyle>();
-            dictionary_0 = new Dictionary<string, List<ExportStyle>>();
-            list_3 = new List<ExportSymbolInfo>();
-            stack_1 = new Stack<bool>();
-            stack_0 = new Stack<Dictionary<string, ExportGeometry>>();
-            dictionary_1 = new Dictionary<string, ExportGeometry>();
-            dictionary_2 = new Dictionary<string, ExportGeometry>();
-            list_2 = new List<FamilyInstanceInfo>();
-            list_7 = new List<ExportGeometry>();
-            dictionary_4 = new Dictionary<BuiltInParameterGroup, string>();
-            list_6 = new List<ElementItem>();
-            stack_3 = new Stack<List<Level>>();
-            list_9 = new List<ExportAxis>();
-            stack_2.Clear();
-            stack_2.Push(document_0);
-            transformations_0 = new Transformations();
-            if (!stack_2.Peek().IsFamilyDocument && Settings.IsSharedCoordinate)
+            _elementNumber = 1;
+            _sameElementCount = 0;
+            _exportedElementIds = new List<int>();
+            _styles = new List<ExportStyle>();
+            _materialStyles = new Dictionary<string, List<ExportStyle>>();
+            _symbols = new List<ExportSymbolInfo>();
+            _inInstance = new Stack<bool>();
+            _instanceGeometries = new Stack<Dictionary<string, ExportGeometry>>();
+            _lineGeometries = new Dictionary<string, ExportGeometry>();
+            _elementGeometries = new Dictionary<string, ExportGeometry>();
+            _familyInstances = new List<FamilyInstanceInfo>();
+            _geometries = new List<ExportGeometry>();
+            _groupLabels = new Dictionary<BuiltInParameterGroup, string>();
+            _elementItems = new List<ElementItem>();
+            _documentLevels = new Stack<List<Level>>();
+            _axes = new List<ExportAxis>();
+            _documents.Clear();
+            _documents.Push(_document);
+            _transformations = new Transformations();
+            if (!_documents.Peek().IsFamilyDocument && Settings.IsSharedCoordinate)
             {
-                Transform projectLocationTransform = ProjectLocationUtil.GetProjectLocationTransform(stack_2.Peek());
-                transformations_0.PushTransform(projectLocationTransform);
+                Transform projectLocationTransform = ProjectLocationUtil.GetProjectLocationTransform(_documents.Peek());
+                _transformations.PushTransform(projectLocationTransform);
             }
-            stack_1.Push(false);
-            textureTool_0.Init(stack_2.Peek());
-            list_8 = ProjectTreeUtil.FindAllLevels(stack_2.Peek());
-            list_9 = this.method_6();
-            stack_3.Push(list_8);
-            jsonFileWriter_0.Start();
-            iconvertCallBack_0.SetMessage("导出构件中");
-            assetSet_0 = stack_2.Peek().Application.get_Assets(AssetType.Appearance);
+            _inInstance.Push(false);
+            _textureTool.Init(_documents.Peek());
+            _levels = ProjectTreeUtil.FindAllLevels(_documents.Peek());
+            _axes = this.GetAxes();
+            _documentLevels.Push(_levels);
+            _jsonFileWriter.Start();
+            _convertCallBack.SetMessage("导出构件中");
+            _appearanceAssets = _documents.Peek().Application.get_Assets(AssetType.Appearance);
             return true;
         }
-        private int int_3 = 1;
-        private int int_4 = 1;
-        private int int_5 = 1;
+        private int _nextGeometryId = 1;
+        private int _nextFamilyId = 1;
+        private int _elementNumber = 1;
         void IExportContext.Finish()
         {
-            ExportProject project = this.method_7(stack_2.Peek(), Settings.ScaleFactor, list_8);
+            ExportProject project = this.GetProject(_documents.Peek(), Settings.ScaleFactor, _levels);
 
-            project.Files = list_5;
-            jsonFileWriter_0.WriteProject(project);
-            this.method_21();
+            project.Files = _files;
+            _jsonFileWriter.WriteProject(project);
+            this.WriteProjectTree();
             if (Settings.IsExportSpace)
             {
-                iconvertCallBack_0.SetMessage("导出空间");
+                _convertCallBack.SetMessage("导出空间");
                 WriteSpace();
-                new ExportRoom(document_0, iconvertCallBack_0, jsonFileWriter_0).WriteRoom();
+                new ExportRoom(_document, _convertCallBack, _jsonFileWriter).WriteRoom();
             }
-            jsonFileWriter_0.Finish();
-            textureTool_0.Clear();
+            _jsonFileWriter.Finish();
+            _textureTool.Clear();
         }
-        private IXNERIAParameter method_5(string string_2, string string_3, string string_4, string string_5)
+        private IXNERIAParameter CreateParameter(string name, string storageType, string unitType, string value)
         {
             return new IXNERIAParameter
             {
-                Name = string_2,
-                StorageType = string_3,
-                UnitType = string_4,
-                Value = string_5
+                Name = name,
+                StorageType = storageType,
+                UnitType = unitType,
+                Value = value
             };
         }
 
-        private List<ExportAxis> method_6()
+        private List<ExportAxis> GetAxes()
         {
             var axisLst = new List<ExportAxis>();
-            var grids = ProjectTreeUtil.FindAllGrids(stack_2.Peek());
+            var grids = ProjectTreeUtil.FindAllGrids(_documents.Peek());
             foreach (var item in grids)
             {
                 if (item == null)
                 {
                     continue;
                 }
-                axisLst.Add(ExportAxis.ToExportAxis(item, transformations_0.CurrentTransform));
+                axisLst.Add(ExportAxis.ToExportAxis(item, _transformations.CurrentTransform));
             }
 
             return axisLst;
         }
 
-        private ExportProject method_7(Document document_1, double double_0, List<Level> levels)
+        private ExportProject GetProject(Document document, double scaleFactor, List<Level> levels)
         {
             ExportProject exportProject = new ExportProject();
-            exportProject.ScaleFactor = double_0;
-            exportProject.Levels = this.method_9(levels);
+            exportProject.ScaleFactor = scaleFactor;
+            exportProject.Levels = this.GetLevels(levels);
             exportProject.IsFamilyDocument = false;
             exportProject.FileName = Settings.RevitFileName;
-            exportProject.SoftVersion = document_1.Application.VersionName;
-            exportProject.Axiss.AddRange(list_9);
-            if (document_1.IsFamilyDocument)
+            exportProject.SoftVersion = document.Application.VersionName;
+            exportProject.Axiss.AddRange(_axes);
+            if (document.IsFamilyDocument)
             {
                 exportProject.IsFamilyDocument = true;
                 exportProject.Name = "family";
                 return exportProject;
             }
-            ProjectInfo projectInformation = document_1.ProjectInformation;
+            ProjectInfo projectInformation = document.ProjectInformation;
             if (projectInformation == null)
             {
                 return exportProject;
             }
             exportProject.Name = ((!string.IsNullOrEmpty(projectInformation.Name)) ? projectInformation.Name : "project");
             exportProject.Code = projectInformation.Number;
-            exportProject.Unit = this.method_8(document_1.GetUnits());
+            exportProject.Unit = this.GetLengthUnit(document.GetUnits());
             exportProject.ClientName = projectInformation.ClientName;
             exportProject.Address = projectInformation.Address;
 
             return exportProject;
         }
 
-        private string method_8(Units units_0)
+        private string GetLengthUnit(Units units)
         {
-            FormatOptions formatOptions = units_0.GetFormatOptions(UnitType.UT_Length);
+            FormatOptions formatOptions = units.GetFormatOptions(UnitType.UT_Length);
             if (formatOptions == null)
             {
                 return "";
@@ -200,7 +200,7 @@ namespace Revit2019
             return formatOptions.DisplayUnits.ToString().Replace("DUT_", "");
         }
 
-        private List<ExportLevel> method_9(List<Level> levels)
+        private List<ExportLevel> GetLevels(List<Level> levels)
         {
             // No levels gives null, not an empty list.
             if (levels == null || levels.Count < 1)
@@ -208,14 +208,12 @@ namespace Revit2019
                 return null;
             }
             List<ExportLevel> list = new List<ExportLevel>();
-            // This ratio is not used below; elevations are converted only by display unit.
-            double num = Settings.ScaleFactor / ClassExtension.ScaleFactor;
-            foreach (Level current in levels)
+            foreach (Level level in levels)
             {
                 ExportLevel exportLevel = new ExportLevel();
-                exportLevel.LevelName = current.Name;
-                Parameter parameter = current.get_Parameter(BuiltInParameter.LEVEL_ELEV);
-                exportLevel.Elevation = this.method_10(parameter.DisplayUnitType, parameter.AsDouble());
+                exportLevel.LevelName = level.Name;
+                Parameter parameter = level.get_Parameter(BuiltInParameter.LEVEL_ELEV);
+                exportLevel.Elevation = this.ToDisplayUnit(parameter.DisplayUnitType, parameter.AsDouble());
                 list.Add(exportLevel);
             }
             return (from p in list
@@ -227,106 +225,104 @@ namespace Revit2019
         /// Converts internal feet to the display unit; unlisted units return 0. Example: 10 ft in
         /// millimetres is 3048.
         /// </summary>
-        private double method_10(DisplayUnitType displayUnitType_0, double double_0)
+        private double ToDisplayUnit(DisplayUnitType displayUnitType, double feet)
         {
             double result = 0.0;
-            switch (displayUnitType_0)
+            switch (displayUnitType)
             {
                 case DisplayUnitType.DUT_METERS:
-                    result = double_0 * 0.3048;
+                    result = feet * 0.3048;
                     break;
                 case DisplayUnitType.DUT_CENTIMETERS:
-                    result = double_0 * 30.48;
+                    result = feet * 30.48;
                     break;
                 case DisplayUnitType.DUT_MILLIMETERS:
-                    result = double_0 * 304.8;
+                    result = feet * 304.8;
                     break;
                 case DisplayUnitType.DUT_DECIMAL_FEET:
-                    result = double_0 * 1.0;
+                    result = feet * 1.0;
                     break;
                 case DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES:
-                    result = double_0 * 1.0;
+                    result = feet * 1.0;
                     break;
                 case DisplayUnitType.DUT_FRACTIONAL_INCHES:
-                    result = double_0 * 12.0;
+                    result = feet * 12.0;
                     break;
                 case DisplayUnitType.DUT_DECIMAL_INCHES:
-                    result = double_0 * 12.0;
+                    result = feet * 12.0;
                     break;
                 case DisplayUnitType.DUT_METERS_CENTIMETERS:
-                    result = double_0 * 0.3048;
+                    result = feet * 0.3048;
                     break;
             }
             return result;
         }
         bool IExportContext.IsCanceled()
         {
-            return iconvertCallBack_0.IsCancel;
+            return _convertCallBack.IsCancel;
         }
 
         RenderNodeAction IExportContext.OnElementBegin(ElementId elementId)
         {
-            element_0 = stack_2.Peek().GetElement(elementId);
-            if (element_0 == null)
+            _element = _documents.Peek().GetElement(elementId);
+            if (_element == null)
             {
                 return RenderNodeAction.Skip;
             }
             // An element id seen before (for example the same element reached again through a
             // link) gets a fresh id counting up from 10000000 so exported ids stay distinct.
-            if (list_0.Contains(elementId.IntegerValue))
+            if (_exportedElementIds.Contains(elementId.IntegerValue))
             {
-                int num = int_2;
-                int_2 = num + 1;
-                int_1 = num;
+                _elementId = _nextRemappedId++;
             }
             else
             {
-                int_1 = elementId.IntegerValue;
+                _elementId = elementId.IntegerValue;
             }
-            iconvertCallBack_0.SetMessage(string.Format("正在导出构件：当前{0}/(构件ID:{1})", int_5++, element_0.Id.IntegerValue));
+            _convertCallBack.SetMessage(string.Format("正在导出构件：当前{0}/(构件ID:{1})", _elementNumber++, _element.Id.IntegerValue));
             return RenderNodeAction.Proceed;
         }
 
         void IExportContext.OnElementEnd(ElementId elementId)
         {
-            if (element_0 == null)
+            if (_element == null)
             {
                 return;
             }
             // Element-level meshes and lines are flushed together, and geometries with no
             // positions are dropped before writing.
-            list_7.AddRange(dictionary_2.Values);
-            list_7.AddRange(dictionary_1.Values);
-            list_7 = (from p in list_7
+            _geometries.AddRange(_elementGeometries.Values);
+            _geometries.AddRange(_lineGeometries.Values);
+            _geometries = (from p in _geometries
                       where p.Positions.Count > 0
                       select p).ToList<ExportGeometry>();
-            if (list_7.Count > 0)
+            if (_geometries.Count > 0)
             {
-                jsonFileWriter_0.WriteGeometrys(list_7);
+                _jsonFileWriter.WriteGeometrys(_geometries);
             }
             // An element with no geometry and no shared-family references writes nothing, and is
             // not added to the seen-id list.
-            if (list_7.Count < 1 && list_3.Count < 1)
+            if (_geometries.Count < 1 && _symbols.Count < 1)
             {
                 return;
             }
-            string text = element_0.UniqueId;
+            string globalId = _element.UniqueId;
             // Repeated element ids get a random GlobalId and are counted in the same-element
             // total; the first occurrence keeps the UniqueId and is remembered.
-            if (list_0.Contains(elementId.IntegerValue))
+            if (_exportedElementIds.Contains(elementId.IntegerValue))
             {
-                text = Guid.NewGuid().ToString();
-                int_0++;
+                globalId = Guid.NewGuid().ToString();
+                _sameElementCount++;
             }
             else
             {
-                list_0.Add(elementId.IntegerValue);
+                _exportedElementIds.Add(elementId.IntegerValue);
             }
-            ElementItem elementItem = method_23(element_0, text);
-            list_6.Add(elementItem);
-            List<ElementProperty> list = method_19(element_0, elementItem);
-            jsonFileWriter_0.WriteProperties(list);
-            ExportElement exportElement = method_16(element_0, list_3, elementItem);
+            ElementItem elementItem = CreateElementItem(_element, globalId);
+            _elementItems.Add(elementItem);
+            List<ElementProperty> list = GetProperties(_element, elementItem);
+            _jsonFileWriter.WriteProperties(list);
+            ExportElement exportElement = CreateElement(_element, _symbols, elementItem);
             // When no level is known the value of a parameter named "自定义标高" is used to find a
             // level whose name contains it. With no such parameter the search text stays empty,
             // which every name contains, so the first level in the list is taken.
@@ -359,20 +355,20 @@ namespace Revit2019
                         }
                     });
                 }
-                var lvl = list_8.Find(n => n.Name.Contains(levelName));
+                var lvl = _levels.Find(n => n.Name.Contains(levelName));
                 if (lvl != null)
                 {
                     exportElement.LevelName = lvl.Name;
                 }
 
             }
-            jsonFileWriter_0.WriteElement(exportElement);
+            _jsonFileWriter.WriteElement(exportElement);
             // Per-element buffers are cleared only after writing; the early return above leaves
             // them for the next element.
-            list_3.Clear();
-            dictionary_2.Clear();
-            dictionary_1.Clear();
-            list_7.Clear();
+            _symbols.Clear();
+            _elementGeometries.Clear();
+            _lineGeometries.Clear();
+            _geometries.Clear();
         }
         RenderNodeAction IExportContext.OnFaceBegin(FaceNode node)
         {
@@ -386,13 +382,13 @@ namespace Revit2019
 
         RenderNodeAction IExportContext.OnInstanceBegin(InstanceNode node)
         {
-            FamilySymbol familySymbol = stack_2.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
-            transformations_0.PushTransform(node.GetTransform());
-            stack_0.Push(new Dictionary<string, ExportGeometry>());
-            stack_1.Push(true);
+            FamilySymbol familySymbol = _documents.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
+            _transformations.PushTransform(node.GetTransform());
+            _instanceGeometries.Push(new Dictionary<string, ExportGeometry>());
+            _inInstance.Push(true);
             if (familySymbol != null)
             {
-                iconvertCallBack_0.SetMessage(string.Format("正在导出构件{0}中名称为{1}的族实例", element_0.Name, familySymbol.FamilyName));
+                _convertCallBack.SetMessage(string.Format("正在导出构件{0}中名称为{1}的族实例", _element.Name, familySymbol.FamilyName));
             }
             return RenderNodeAction.Proceed;
         }
@@ -401,7 +397,7 @@ namespace Revit2019
         /// </summary>
         void IExportContext.OnInstanceEnd(InstanceNode node)
         {
-            FamilySymbol familySymbol = stack_2.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
+            FamilySymbol familySymbol = _documents.Peek().GetElement(node.GetSymbolId()) as FamilySymbol;
             string symbolKey = Guid.NewGuid().ToString();
             if (familySymbol != null)
             {
@@ -412,19 +408,19 @@ namespace Revit2019
             // this instance's geometry is discarded.
             if (Settings.IsSharedFamilyInstance && familySymbol != null)
             {
-                int nGeoPointCount = method_1().Values.Sum((ExportGeometry p) => p.Positions.Count);
+                int nGeoPointCount = CurrentInstanceGeometries().Values.Sum((ExportGeometry p) => p.Positions.Count);
                 // SingleOrDefault throws if two records match; a new record is only added when no
                 // match was found, which keeps matches unique.
-                FamilyInstanceInfo familyInstanceInfo = list_2.Where((FamilyInstanceInfo p) => p.SourceId == familySymbol.UniqueId && p.PointCount == nGeoPointCount).SingleOrDefault<FamilyInstanceInfo>();
+                FamilyInstanceInfo familyInstanceInfo = _familyInstances.Where((FamilyInstanceInfo p) => p.SourceId == familySymbol.UniqueId && p.PointCount == nGeoPointCount).SingleOrDefault<FamilyInstanceInfo>();
                 if (familyInstanceInfo != null)
                 {
-                    list_3.Add(new ExportSymbolInfo(familyInstanceInfo.Id, transformations_0.CurrentTransform.ToExport()));
+                    _symbols.Add(new ExportSymbolInfo(familyInstanceInfo.Id, _transformations.CurrentTransform.ToExport()));
                     // The three stacks are popped here as well because this path returns before
                     // the common pops below; pushes happen in OnInstanceBegin and must stay
                     // balanced.
-                    stack_0.Pop();
-                    stack_1.Pop();
-                    transformations_0.PopTransform();
+                    _instanceGeometries.Pop();
+                    _inInstance.Pop();
+                    _transformations.PopTransform();
                     return;
                 }
                 // A symbol seen with a different point count gets a new random key so it is stored
@@ -433,21 +429,19 @@ namespace Revit2019
             }
             // Instance geometry is queued into the element's output; when sharing is on, it is
             // also recorded and written as a family listing its geometry ids.
-            if (this.method_0() && method_1().Count > 0)
+            if (this.IsInInstance() && CurrentInstanceGeometries().Count > 0)
             {
-                list_7.AddRange(method_1().Values.ToList<ExportGeometry>());
+                _geometries.AddRange(CurrentInstanceGeometries().Values.ToList<ExportGeometry>());
                 if (Settings.IsSharedFamilyInstance)
                 {
-                    list_2.Add(new FamilyInstanceInfo(symbolKey, (familySymbol == null) ? symbolKey : familySymbol.UniqueId, method_1().Values.Sum((ExportGeometry p) => p.Positions.Count)));
-                    int num = int_4;
-                    int_4 = num + 1;
-                    ExportFamily exportFamily = method_17(num, symbolKey, method_1().Values.Select((ExportGeometry p) => p.Id).ToList<int>());
-                    jsonFileWriter_0.WriteFamily(exportFamily);
+                    _familyInstances.Add(new FamilyInstanceInfo(symbolKey, (familySymbol == null) ? symbolKey : familySymbol.UniqueId, CurrentInstanceGeometries().Values.Sum((ExportGeometry p) => p.Positions.Count)));
+                    ExportFamily exportFamily = CreateFamily(_nextFamilyId++, symbolKey, CurrentInstanceGeometries().Values.Select((ExportGeometry p) => p.Id).ToList<int>());
+                    _jsonFileWriter.WriteFamily(exportFamily);
                 }
             }
-            stack_0.Pop();
-            stack_1.Pop();
-            transformations_0.PopTransform();
+            _instanceGeometries.Pop();
+            _inInstance.Pop();
+            _transformations.PopTransform();
         }
 
         void IExportContext.OnLight(LightNode node)
@@ -455,27 +449,27 @@ namespace Revit2019
             return;
         }
 
-        private void method_11()
+        private void AddLinkAxes()
         {
-            var grids = ProjectTreeUtil.FindAllGrids(stack_2.Peek());
+            var grids = ProjectTreeUtil.FindAllGrids(_documents.Peek());
             foreach (var item in grids)
             {
                 if (item == null)
                 {
                     continue;
                 }
-                var axis = ExportAxis.ToExportAxis(item, transformations_0.CurrentTransform);
+                var axis = ExportAxis.ToExportAxis(item, _transformations.CurrentTransform);
                 if(axis==null)
                 {
                     continue;
                 }
-                var filters = list_9.Where(p => (p.Start.IsAlmostEqualTo(axis.Start) && p.End.IsAlmostEqualTo(axis.End))
+                var filters = _axes.Where(p => (p.Start.IsAlmostEqualTo(axis.Start) && p.End.IsAlmostEqualTo(axis.End))
                 || (p.Start.IsAlmostEqualTo(axis.End) && p.End.IsAlmostEqualTo(axis.Start))).ToList();
                 if (filters != null && filters.Count > 0)
                 {
                     continue;
                 }
-                list_9.Add(axis);
+                _axes.Add(axis);
             }
         }
 
@@ -485,41 +479,41 @@ namespace Revit2019
         /// </summary>
         RenderNodeAction IExportContext.OnLinkBegin(LinkNode node)
         {
-            stack_2.Push(node.GetDocument());
-            transformations_0.PushTransform(node.GetTransform());
-            var linkLevels = ProjectTreeUtil.FindAllLevels(stack_2.Peek());
-            stack_3.Push(linkLevels);
+            _documents.Push(node.GetDocument());
+            _transformations.PushTransform(node.GetTransform());
+            var linkLevels = ProjectTreeUtil.FindAllLevels(_documents.Peek());
+            _documentLevels.Push(linkLevels);
             // Link levels are merged into the global list by name; a name already present keeps
             // the host level. SingleOrDefault throws if the global list already holds two levels
             // with that name.
             linkLevels.ForEach(m =>
             {
-                var existLvl = list_8.Where(p => p.Name == m.Name).SingleOrDefault<Level>();
+                var existLvl = _levels.Where(p => p.Name == m.Name).SingleOrDefault<Level>();
                 if (existLvl == null)
-                    list_8.Add(m);
+                    _levels.Add(m);
             });
             // Link grids are added unless one with the same end points, in either direction,
             // already exists.
-            method_11();
+            AddLinkAxes();
             return RenderNodeAction.Proceed;
         }
         void IExportContext.OnLinkEnd(LinkNode node)
         {
-            stack_3.Pop();
-            stack_2.Pop();
-            transformations_0.PopTransform();
+            _documentLevels.Pop();
+            _documents.Pop();
+            _transformations.PopTransform();
         }
 
         void IExportContext.OnMaterial(MaterialNode node)
         {
             ElementId id = node.MaterialId;
-            Element materialElem = stack_2.Peek().GetElement(node.MaterialId);
+            Element materialElem = _documents.Peek().GetElement(node.MaterialId);
             // A real material is keyed by its UniqueId; otherwise a synthetic key is built from
             // colour and transparency so identical unnamed appearances share one style. Example:
             // red 255,0,0 at transparency 0.5 gives "MaterialNode_255_0_0_50".
             if (ElementId.InvalidElementId != id && materialElem != null)
             {
-                this.method_14(materialElem.UniqueId, node);
+                this.SetMaterial(materialElem.UniqueId, node);
             }
             else
             {
@@ -533,14 +527,14 @@ namespace Revit2019
                     color = new Autodesk.Revit.DB.Color(128, 128, 128);
                 }
                 var matId = $"MaterialNode_{color.Red}_{color.Green}_{color.Blue}_{(int)(node.Transparency * 100.0)}";
-                var existStyle = list_1.Where(p => p.Name == matId).SingleOrDefault<ExportStyle>();
+                var existStyle = _styles.Where(p => p.Name == matId).SingleOrDefault<ExportStyle>();
                 if (existStyle == null)
                 {
                     var style = new ExportStyle();
                     // Style ids are the list count plus one, so they depend on the order styles
                     // are created; material styles use the material's element id instead and may
                     // overlap these.
-                    style.Id = list_1.Count + 1;
+                    style.Id = _styles.Count + 1;
                     style.Name = matId;
                     if (node.Color != null)
                         style.Color = color.ToExport();
@@ -549,14 +543,14 @@ namespace Revit2019
                     // Revit transparency is stored inverted as opacity: 0.25 transparent becomes
                     // 0.75.
                     style.Transparency = 1.0 - node.Transparency;
-                    style.Shininess = (double)node.Glossiness;
-                    jsonFileWriter_0.WriteMaterial(style);
-                    list_1.Add(style);
+                    style.Shininess = node.Glossiness;
+                    _jsonFileWriter.WriteMaterial(style);
+                    _styles.Add(style);
 
-                    if (!dictionary_0.ContainsKey(matId))
-                        dictionary_0.Add(matId, new List<ExportStyle> { style });
+                    if (!_materialStyles.ContainsKey(matId))
+                        _materialStyles.Add(matId, new List<ExportStyle> { style });
                 }
-                this.method_14(matId, node);
+                this.SetMaterial(matId, node);
             }
         }
         void IExportContext.OnPolymesh(PolymeshTopology node)
@@ -565,31 +559,31 @@ namespace Revit2019
             // Inside a family instance the geometry comes from the instance dictionary on top of
             // the stack, otherwise from the per-element dictionary; both are keyed by the material
             // name set in OnMaterial, so OnMaterial must run before any polymesh.
-            if (this.method_0())
+            if (this.IsInInstance())
             {
-                exportGeometry = this.method_3();
+                exportGeometry = this.CurrentInstanceGeometry();
             }
             else
             {
-                exportGeometry = this.method_2();
+                exportGeometry = this.CurrentElementGeometry();
             }
 
-            List<List<XYZ>> list = new List<List<XYZ>>();
+            List<List<XYZ>> pointNormals = new List<List<XYZ>>();
             // Vertex indices in the facets are local to this polymesh; existing position count
             // divided by three gives the offset so several polymeshes sharing one material can
             // append into the same geometry buffer. Example: 12 floats already stored means 4
             // vertices, so facet vertex 0 becomes index 4.
             int count = exportGeometry.Positions.Count / 3;
-            foreach (XYZ current in node.GetPoints())
+            foreach (XYZ point in node.GetPoints())
             {
-                list.Add(new List<XYZ>());
-                exportGeometry.Positions.AddRange(current.ToExport());
+                pointNormals.Add(new List<XYZ>());
+                exportGeometry.Positions.AddRange(point.ToExport());
             }
-            var exportMaterial = list_1.Where(p => p.Name == exportGeometry.MaterialId).SingleOrDefault();
-            foreach (UV current2 in node.GetUVs())
+            var exportMaterial = _styles.Where(p => p.Name == exportGeometry.MaterialId).SingleOrDefault();
+            foreach (UV uv in node.GetUVs())
             {
-                double calcU = current2.U;
-                double calcV = current2.V;
+                double calcU = uv.U;
+                double calcV = uv.V;
                 if (exportMaterial != null)
                 {
                     // A rotation is only applied when its magnitude exceeds 1.0, so small angles
@@ -599,8 +593,8 @@ namespace Revit2019
                         // Rotates the UV about the offset point, then the next step shifts by the
                         // offset and scales. Example: angle 0 leaves U unchanged, so U=0.5,
                         // OffsetU=0.25, ScaleU=2 gives 0.5.
-                        calcU = Math.Cos(exportMaterial.RotationAngle) * (current2.U - exportMaterial.OffsetU) - Math.Sin(exportMaterial.RotationAngle) * (current2.V - exportMaterial.OffsetV) + exportMaterial.OffsetU;
-                        calcV = Math.Sin(exportMaterial.RotationAngle) * (current2.U - exportMaterial.OffsetU) + Math.Cos(exportMaterial.RotationAngle) * (current2.V - exportMaterial.OffsetV) + exportMaterial.OffsetV;
+                        calcU = Math.Cos(exportMaterial.RotationAngle) * (uv.U - exportMaterial.OffsetU) - Math.Sin(exportMaterial.RotationAngle) * (uv.V - exportMaterial.OffsetV) + exportMaterial.OffsetU;
+                        calcV = Math.Sin(exportMaterial.RotationAngle) * (uv.U - exportMaterial.OffsetU) + Math.Cos(exportMaterial.RotationAngle) * (uv.V - exportMaterial.OffsetV) + exportMaterial.OffsetV;
                     }
                     calcU = (calcU - exportMaterial.OffsetU) * exportMaterial.ScaleU;
                     calcV = (calcV - exportMaterial.OffsetV) * exportMaterial.ScaleV;
@@ -608,61 +602,60 @@ namespace Revit2019
                 exportGeometry.UVs.Add(Math.Round(calcU, ClassExtension.NumberOfDigit));
                 exportGeometry.UVs.Add(Math.Round(calcV, ClassExtension.NumberOfDigit));
             }
-            int num = 0;
-            DistributionOfNormals distributionOfNormals = node.DistributionOfNormals;
-            foreach (PolymeshFacet current3 in node.GetFacets())
+            int facetIndex = 0;
+            foreach (PolymeshFacet facet in node.GetFacets())
             {
                 if (node.DistributionOfNormals == DistributionOfNormals.AtEachPoint)
                 {
-                    list[current3.V1].Add(node.GetNormal(current3.V1));
-                    list[current3.V2].Add(node.GetNormal(current3.V2));
-                    list[current3.V3].Add(node.GetNormal(current3.V3));
+                    pointNormals[facet.V1].Add(node.GetNormal(facet.V1));
+                    pointNormals[facet.V2].Add(node.GetNormal(facet.V2));
+                    pointNormals[facet.V3].Add(node.GetNormal(facet.V3));
                 }
                 if (node.DistributionOfNormals == DistributionOfNormals.OnePerFace)
                 {
-                    list[current3.V1].Add(node.GetNormal(0));
-                    list[current3.V2].Add(node.GetNormal(0));
-                    list[current3.V3].Add(node.GetNormal(0));
+                    pointNormals[facet.V1].Add(node.GetNormal(0));
+                    pointNormals[facet.V2].Add(node.GetNormal(0));
+                    pointNormals[facet.V3].Add(node.GetNormal(0));
                 }
                 if (node.DistributionOfNormals == DistributionOfNormals.OnEachFacet)
                 {
-                    list[current3.V1].Add(node.GetNormal(num));
-                    list[current3.V2].Add(node.GetNormal(num));
-                    list[current3.V3].Add(node.GetNormal(num));
-                    num++;
+                    pointNormals[facet.V1].Add(node.GetNormal(facetIndex));
+                    pointNormals[facet.V2].Add(node.GetNormal(facetIndex));
+                    pointNormals[facet.V3].Add(node.GetNormal(facetIndex));
+                    facetIndex++;
                 }
                 // Indices are offset by the vertex count captured before this node's points were
                 // appended, never by the current count.
-                exportGeometry.Indices.Add((uint)(count + current3.V1));
-                exportGeometry.Indices.Add((uint)(count + current3.V2));
-                exportGeometry.Indices.Add((uint)(count + current3.V3));
+                exportGeometry.Indices.Add((uint)(count + facet.V1));
+                exportGeometry.Indices.Add((uint)(count + facet.V2));
+                exportGeometry.Indices.Add((uint)(count + facet.V3));
             }
-            XYZ zero = XYZ.Zero;
+            XYZ average = XYZ.Zero;
             // Each point's normal is the average of every normal collected from the facets
             // touching it; a point used by no facet gets a zero normal so Normals stays aligned
             // one-to-one with Positions.
-            foreach (List<XYZ> current4 in list)
+            foreach (List<XYZ> normals in pointNormals)
             {
                 // Every branch starts the point's normal afresh, so no point's result carries into
                 // the next.
-                if (current4.Count > 1)
+                if (normals.Count > 1)
                 {
-                    zero = XYZ.Zero;
-                    foreach (XYZ current5 in current4)
+                    average = XYZ.Zero;
+                    foreach (XYZ normal in normals)
                     {
-                        zero += current5;
+                        average += normal;
                     }
-                    zero /= (double)current4.Count;
+                    average /= normals.Count;
                 }
-                else if (current4.Count == 1)
+                else if (normals.Count == 1)
                 {
-                    zero = current4[0];
+                    average = normals[0];
                 }
                 else
                 {
-                    zero = XYZ.Zero;
+                    average = XYZ.Zero;
                 }
-                exportGeometry.Normals.AddRange(zero.ToExport());
+                exportGeometry.Normals.AddRange(average.ToExport());
             }
         }
 
@@ -674,7 +667,7 @@ namespace Revit2019
         {
             // The given 3D view is used for the host document; links use their own active view,
             // and a link without a 3D active view is skipped.
-            View3D view3D = stack_2.Peek() == document_0 ? this.view3D_0 : (stack_2.Peek().ActiveView as View3D);
+            View3D view3D = _documents.Peek() == _document ? this._view3D : (_documents.Peek().ActiveView as View3D);
             if (view3D == null)
             {
                 return RenderNodeAction.Skip;
@@ -696,7 +689,7 @@ namespace Revit2019
         /// </summary>
         void IExportContext.OnViewEnd(ElementId elementId)
         {
-            transformations_0.ClearTransforms();
+            _transformations.ClearTransforms();
         }
 
         RenderNodeAction IModelExportContext.OnCurve(CurveNode node)
@@ -731,53 +724,47 @@ namespace Revit2019
             // Line styles are keyed by colour, transparency and width in thousandths, so a width
             // of 0.5 gives the suffix 500.
             string matId = $"Line_MaterialNode_{color.Red}_{color.Green}_{color.Blue}_{segment.LineProperties.Transparency * 100}_{(int)(segment.LineProperties.LineWidth * 1000.0)}";
-            if (list_1.Where(p => p.Name == matId).SingleOrDefault<ExportStyle>() == null)
+            if (_styles.Where(p => p.Name == matId).SingleOrDefault<ExportStyle>() == null)
             {
                 var style = new ExportStyle();
-                style.Id = list_1.Count + 1;
+                style.Id = _styles.Count + 1;
                 style.Name = matId;
                 style.Color = color.ToExport();
                 style.Transparency = 1 - segment.LineProperties.Transparency;
                 style.LineWidth = segment.LineProperties.LineWidth;
-                jsonFileWriter_0.WriteMaterial(style);
-                list_1.Add(style);
+                _jsonFileWriter.WriteMaterial(style);
+                _styles.Add(style);
             }
             // The current material key is set here so later lookups for this line find its
             // geometry.
-            string_0 = matId;
+            _materialKey = matId;
             ExportGeometry exportGeometry = null;
-            if (this.method_0())
+            if (this.IsInInstance())
             {
-                if (!this.method_1().ContainsKey(matId))
+                if (!this.CurrentInstanceGeometries().ContainsKey(matId))
                 {
-                    this.method_1().Add(matId, new ExportGeometry());
-                    ExportGeometry exportGeometry2 = this.method_3();
-                    int num = this.int_3;
-                    this.int_3 = num + 1;
-                    exportGeometry2.Id = num;
-                    this.method_3().Transform = this.transformations_0.CurrentTransform.ToExport();
-                    this.method_3().MaterialId = matId;
-                    this.method_3().ElementId = this.element_0.Id.IntegerValue;
+                    this.CurrentInstanceGeometries().Add(matId, new ExportGeometry());
+                    this.CurrentInstanceGeometry().Id = this._nextGeometryId++;
+                    this.CurrentInstanceGeometry().Transform = this._transformations.CurrentTransform.ToExport();
+                    this.CurrentInstanceGeometry().MaterialId = matId;
+                    this.CurrentInstanceGeometry().ElementId = this._element.Id.IntegerValue;
                 }
             }
-            else if (!this.dictionary_1.ContainsKey(matId))
+            else if (!this._lineGeometries.ContainsKey(matId))
             {
-                this.dictionary_1.Add(matId, new ExportGeometry());
-                ExportGeometry lineGeometry = this.dictionary_1[matId];
-                int num = this.int_3;
-                this.int_3 = num + 1;
-                lineGeometry.Id = num;
-                this.dictionary_1[matId].Transform = this.transformations_0.CurrentTransform.ToExport();
-                this.dictionary_1[matId].MaterialId = matId;
-                this.dictionary_1[matId].ElementId = this.element_0.Id.IntegerValue;
+                this._lineGeometries.Add(matId, new ExportGeometry());
+                this._lineGeometries[matId].Id = this._nextGeometryId++;
+                this._lineGeometries[matId].Transform = this._transformations.CurrentTransform.ToExport();
+                this._lineGeometries[matId].MaterialId = matId;
+                this._lineGeometries[matId].ElementId = this._element.Id.IntegerValue;
             }
-            if (this.method_0())
+            if (this.IsInInstance())
             {
-                exportGeometry = this.method_3();
+                exportGeometry = this.CurrentInstanceGeometry();
             }
             else
             {
-                exportGeometry = this.dictionary_1[matId];
+                exportGeometry = this._lineGeometries[matId];
             }
             if (exportGeometry != null)
             {
@@ -796,16 +783,16 @@ namespace Revit2019
             return;
         }
 
-        private void method_12(Material material_0, ExportStyle exportStyle_0)
+        private void SetTexture(Material material, ExportStyle exportStyle)
         {
             // If the appearance asset has no properties, the application's library asset of the
             // same name is used instead so textures can be found.
-            if (ElementId.InvalidElementId != material_0.AppearanceAssetId)
+            if (ElementId.InvalidElementId != material.AppearanceAssetId)
             {
-                Asset renderingAsset = (stack_2.Peek().GetElement(material_0.AppearanceAssetId) as AppearanceAssetElement).GetRenderingAsset();
+                Asset renderingAsset = (_documents.Peek().GetElement(material.AppearanceAssetId) as AppearanceAssetElement).GetRenderingAsset();
                 if (renderingAsset != null && renderingAsset.Size == 0)
                 {
-                    AssetSetIterator assetSetIterator = this.assetSet_0.ForwardIterator();
+                    AssetSetIterator assetSetIterator = this._appearanceAssets.ForwardIterator();
                     while (assetSetIterator.MoveNext())
                     {
                         object current = assetSetIterator.Current;
@@ -819,9 +806,9 @@ namespace Revit2019
                 }
                 if (renderingAsset != null)
                 {
-                    this.textureTool_0.GetAssetImageFilenames(renderingAsset);
-                    this.textureTool_0.FindDiffuseTexturePathFromAsset(exportStyle_0, renderingAsset);
-                    this.jsonFileWriter_0.CopyTextures(exportStyle_0);
+                    this._textureTool.GetAssetImageFilenames(renderingAsset);
+                    this._textureTool.FindDiffuseTexturePathFromAsset(exportStyle, renderingAsset);
+                    this._jsonFileWriter.CopyTextures(exportStyle);
                 }
             }
         }
@@ -829,47 +816,47 @@ namespace Revit2019
         /// Compares float colour channels within 1e-6, since stored colours are 0..1 floats derived
         /// from 0..255 bytes.
         /// </summary>
-        private bool method_13(float float_0, float float_1)
+        private bool IsAlmostEqual(float a, float b)
         {
-            return Math.Abs(float_0 - float_1) < 1E-06;
+            return Math.Abs(a - b) < 1E-06;
         }
 
-        private void method_14(string string_2, MaterialNode materialNode_0)
+        private void SetMaterial(string materialKey, MaterialNode node)
         {
-            ExportStyle existMaterial = list_1.Where(p => p.Name == string_2).SingleOrDefault<ExportStyle>();
+            ExportStyle existMaterial = _styles.Where(p => p.Name == materialKey).SingleOrDefault<ExportStyle>();
             if (existMaterial == null)
             {
-                Material material_ = stack_2.Peek().GetElement(string_2) as Material;
-                if (material_ != null)
+                Material material = _documents.Peek().GetElement(materialKey) as Material;
+                if (material != null)
                 {
-                    iconvertCallBack_0.SetMessage(string.Format("正在导出材质{0}", material_.Name));
+                    _convertCallBack.SetMessage(string.Format("正在导出材质{0}", material.Name));
                 }
-                ExportStyle exportStyle = method_15(material_, materialNode_0);
-                if (material_ != null)
+                ExportStyle exportStyle = CreateStyle(material, node);
+                if (material != null)
                 {
-                    this.method_12(material_, exportStyle);
+                    this.SetTexture(material, exportStyle);
                 }
-                jsonFileWriter_0.WriteMaterial(exportStyle);
-                list_1.Add(exportStyle);
-                string_0 = string_2;
-                if (!dictionary_0.ContainsKey(string_2))
-                    dictionary_0.Add(string_2, new List<ExportStyle> { exportStyle });
+                _jsonFileWriter.WriteMaterial(exportStyle);
+                _styles.Add(exportStyle);
+                _materialKey = materialKey;
+                if (!_materialStyles.ContainsKey(materialKey))
+                    _materialStyles.Add(materialKey, new List<ExportStyle> { exportStyle });
             }
             else
             {
                 List<ExportStyle> lst = new List<ExportStyle>();
-                if (dictionary_0.ContainsKey(string_2))
-                    lst.AddRange(dictionary_0[string_2]);
+                if (_materialStyles.ContainsKey(materialKey))
+                    lst.AddRange(_materialStyles[materialKey]);
                 // A known material seen with a different node colour gets a variant style that
                 // copies every other setting, keeps the same Id and takes a random name; later
                 // nodes with that colour reuse the variant.
-                var existTransparentMat = lst.Where(p => materialNode_0.Color.IsValid && this.method_13(p.Color[0], (float)materialNode_0.Color.Red / 255f) && this.method_13(p.Color[1], (float)materialNode_0.Color.Green / 255f) && this.method_13(p.Color[2], (float)materialNode_0.Color.Blue / 255)).FirstOrDefault();
+                var existTransparentMat = lst.Where(p => node.Color.IsValid && this.IsAlmostEqual(p.Color[0], (float)node.Color.Red / 255f) && this.IsAlmostEqual(p.Color[1], (float)node.Color.Green / 255f) && this.IsAlmostEqual(p.Color[2], (float)node.Color.Blue / 255)).FirstOrDefault();
                 if (existTransparentMat == null)
                 {
-                    if (materialNode_0.Color.IsValid)
+                    if (node.Color.IsValid)
                     {
                         ExportStyle style = new ExportStyle();
-                        style.Color = new Autodesk.Revit.DB.Color(materialNode_0.Color.Red, materialNode_0.Color.Green, materialNode_0.Color.Blue).ToExport();
+                        style.Color = new Autodesk.Revit.DB.Color(node.Color.Red, node.Color.Green, node.Color.Blue).ToExport();
                         style.Id = existMaterial.Id;
                         style.Name = System.Guid.NewGuid().ToString();
                         style.Transparency = existMaterial.Transparency;
@@ -881,129 +868,123 @@ namespace Revit2019
                         style.ScaleV = existMaterial.ScaleV;
                         style.TextureImage = existMaterial.TextureImage;
                         style.LineWidth = existMaterial.LineWidth;
-                        jsonFileWriter_0.WriteMaterial(style);
-                        dictionary_0[string_2].Add(style);
-                        string_0 = style.Name;
+                        _jsonFileWriter.WriteMaterial(style);
+                        _materialStyles[materialKey].Add(style);
+                        _materialKey = style.Name;
                     }
                     else
                     {
-                        string_0 = string_2;
+                        _materialKey = materialKey;
                     }
                 }
                 else
                 {
-                    string_0 = existTransparentMat.Name;
+                    _materialKey = existTransparentMat.Name;
                 }
 
             }
             // The geometry bucket is created on first use of a material key and stamped with the
             // transform current at that moment; later polymeshes with the same key append into it
             // under that first transform.
-            if (this.method_0())
+            if (this.IsInInstance())
             {
-                if (!method_1().ContainsKey(this.string_0))
+                if (!CurrentInstanceGeometries().ContainsKey(this._materialKey))
                 {
-                    method_1().Add(string_0, new ExportGeometry());
-                    ExportGeometry instanceGeometry = method_3();
-                    int num = int_3;
-                    int_3 = num + 1;
-                    instanceGeometry.Id = num;
-                    method_3().MaterialId = string_0;
-                    method_3().ElementId = int_1;
-                    method_3().Transform = transformations_0.CurrentTransform.ToExport();
+                    CurrentInstanceGeometries().Add(_materialKey, new ExportGeometry());
+                    CurrentInstanceGeometry().Id = _nextGeometryId++;
+                    CurrentInstanceGeometry().MaterialId = _materialKey;
+                    CurrentInstanceGeometry().ElementId = _elementId;
+                    CurrentInstanceGeometry().Transform = _transformations.CurrentTransform.ToExport();
                     // Progress is reported only every 50th geometry id to limit message traffic.
-                    if (int_3 % 50 == 0)
+                    if (_nextGeometryId % 50 == 0)
                     {
-                        iconvertCallBack_0.SetMessage(String.Format("正在导出构件{0},构件ID{1}", element_0.Name, method_3().Id));
+                        _convertCallBack.SetMessage(String.Format("正在导出构件{0},构件ID{1}", _element.Name, CurrentInstanceGeometry().Id));
                     }
                 }
                 return;
             }
-            if (!dictionary_2.ContainsKey(string_0))
+            if (!_elementGeometries.ContainsKey(_materialKey))
             {
-                dictionary_2.Add(string_0, new ExportGeometry());
-                ExportGeometry elementGeometry = method_2();
-                int num = int_3;
-                int_3 = num + 1;
-                elementGeometry.Id = num;
-                method_2().MaterialId = string_0;
-                method_2().ElementId = int_1;
-                method_2().Transform = transformations_0.CurrentTransform.ToExport();
-                if (int_3 % 50 == 0)
+                _elementGeometries.Add(_materialKey, new ExportGeometry());
+                CurrentElementGeometry().Id = _nextGeometryId++;
+                CurrentElementGeometry().MaterialId = _materialKey;
+                CurrentElementGeometry().ElementId = _elementId;
+                CurrentElementGeometry().Transform = _transformations.CurrentTransform.ToExport();
+                if (_nextGeometryId % 50 == 0)
                 {
-                    iconvertCallBack_0.SetMessage(String.Format("正在导出构件{0},构件ID{1}", element_0.Name, method_2().Id));
+                    _convertCallBack.SetMessage(String.Format("正在导出构件{0},构件ID{1}", _element.Name, CurrentElementGeometry().Id));
                 }
             }
         }
 
-        private ExportStyle method_15(Material material_0, MaterialNode materialNode_0)
+        private ExportStyle CreateStyle(Material material, MaterialNode node)
         {
-            Color color = materialNode_0.Color.IsValid ? new Color(materialNode_0.Color.Red, materialNode_0.Color.Green, materialNode_0.Color.Blue) : new Color(128, 128, 128);
+            Color color = node.Color.IsValid ? new Color(node.Color.Red, node.Color.Green, node.Color.Blue) : new Color(128, 128, 128);
             return new ExportStyle
             {
-                Id = material_0.Id.IntegerValue,
-                Name = material_0.UniqueId,
+                Id = material.Id.IntegerValue,
+                Name = material.UniqueId,
                 Color = color.ToExport(),
-                Transparency = 0.01 * (double)(100 - material_0.Transparency),
-                Shininess = (double)material_0.Shininess
+                Transparency = 0.01 * (100 - material.Transparency),
+                Shininess = material.Shininess
             };
         }
-        private ExportElement method_16(Element element_1, List<ExportSymbolInfo> symbols, ElementItem elementItem_0)
+        private ExportElement CreateElement(Element element, List<ExportSymbolInfo> symbols, ElementItem elementItem)
         {
             ExportElement exportElement = new ExportElement();
-            exportElement.Id = int_1;
-            exportElement.GlobalId = elementItem_0.GlobalId;
-            exportElement.Name = element_1.Name;
-            exportElement.ElemType = this.method_18(element_1);
+            exportElement.Id = _elementId;
+            exportElement.GlobalId = elementItem.GlobalId;
+            exportElement.Name = element.Name;
+            exportElement.ElemType = this.GetElemType(element);
             exportElement.Symbols = symbols;
-            if (element_1.Category != null)
+            if (element.Category != null)
             {
-                exportElement.OriginalType = element_1.Category.Name;
+                exportElement.OriginalType = element.Category.Name;
             }
             // The element's level is first looked up in the level list of the current (possibly
             // linked) document, then by a helper.
-            Level level_ = stack_3.Peek().Where(p => p.Id == element_1.LevelId).FirstOrDefault<Level>();
-            if (level_ == null)
+            Level level = _documentLevels.Peek().Where(p => p.Id == element.LevelId).FirstOrDefault<Level>();
+            if (level == null)
             {
-                level_ = ProjectTreeUtil.GetLevel(element_1);
+                level = ProjectTreeUtil.GetLevel(element);
             }
-            if (level_ != null)
+            if (level != null)
             {
-                exportElement.LevelName = level_.Name;
+                exportElement.LevelName = level.Name;
             }
             return exportElement;
         }
 
-        private ExportFamily method_17(int int_6, string string_2, List<int> geoIds)
+        private ExportFamily CreateFamily(int id, string globalId, List<int> geoIds)
         {
             return new ExportFamily
             {
-                Id = int_6,
-                GlobalId = string_2,
+                Id = id,
+                GlobalId = globalId,
                 GeometryIds = geoIds
             };
         }
 
-        private string method_18(Element element_1)
+        private string GetElemType(Element element)
         {
             // Elements whose category has no entry in the category list fall back to the
             // IfcMemberType name.
-            string text = IFCExportType.IfcMemberType.ToString();
-            if (element_1 != null && element_1.Category != null)
+            string elemType = IFCExportType.IfcMemberType.ToString();
+            if (element != null && element.Category != null)
             {
-                CategoryInfo categoryInfo = list_4.Where(p => p.CategoryId == element_1.Category.Id.IntegerValue).FirstOrDefault<CategoryInfo>();
+                CategoryInfo categoryInfo = _categories.Where(p => p.CategoryId == element.Category.Id.IntegerValue).FirstOrDefault<CategoryInfo>();
                 if (categoryInfo != null)
                 {
-                    text = categoryInfo.CategoryIFCName;
+                    elemType = categoryInfo.CategoryIFCName;
                 }
             }
-            return text;
+            return elemType;
         }
 
-        private List<ElementProperty> method_19(Element element_1, ElementItem elementItem_0)
+        private List<ElementProperty> GetProperties(Element element, ElementItem elementItem)
         {
             List<ElementProperty> list = new List<ElementProperty>();
-            ElementProperty elementProperty = this.method_20(element_1, elementItem_0, false);
+            ElementProperty elementProperty = this.GetProperty(element, elementItem, false);
             if (elementProperty != null)
             {
                 list.Add(elementProperty);
@@ -1012,13 +993,13 @@ namespace Revit2019
             // points to the type by its element id.
             if (Settings.IsExportTypeProperty)
             {
-                ElementId typeId = element_1.GetTypeId();
+                ElementId typeId = element.GetTypeId();
                 if (ElementId.InvalidElementId != typeId)
                 {
-                    Element type = stack_2.Peek().GetElement(typeId);
+                    Element type = _documents.Peek().GetElement(typeId);
                     if (list.Where(p => p.ElementId == type.Id.IntegerValue).FirstOrDefault<ElementProperty>() == null)
                     {
-                        var elementProperty2 = this.method_20(type, null, true);
+                        var elementProperty2 = this.GetProperty(type, null, true);
                         if (elementProperty2 != null)
                         {
                             list.Add(elementProperty2);
@@ -1030,33 +1011,33 @@ namespace Revit2019
             return list;
         }
 
-        private ElementProperty method_20(Element element_1, ElementItem elementItem_0, bool bool_0 = false)
+        private ElementProperty GetProperty(Element element, ElementItem elementItem, bool isElementType = false)
         {
-            if (element_1 == null)
+            if (element == null)
             {
                 return null;
             }
             ElementProperty viz_ElementProperty = new ElementProperty();
             // Type records use the type's own id; instance records use the current export id,
             // which may be a remapped id for repeated elements.
-            if (bool_0)
+            if (isElementType)
             {
-                viz_ElementProperty.ElementId = element_1.Id.IntegerValue;
+                viz_ElementProperty.ElementId = element.Id.IntegerValue;
             }
             else
             {
-                viz_ElementProperty.ElementId = this.int_1;
+                viz_ElementProperty.ElementId = this._elementId;
             }
-            viz_ElementProperty.IsElementType = bool_0;
-            if (!bool_0)
+            viz_ElementProperty.IsElementType = isElementType;
+            if (!isElementType)
             {
-                var pGroup = this.method_22(elementItem_0);
+                var pGroup = this.GetRevitGroup(elementItem);
                 if (pGroup != null)
                 {
                     viz_ElementProperty.ParameterGroups.Add(pGroup);
                 }
             }
-            foreach (Parameter parameter in element_1.GetOrderedParameters())
+            foreach (Parameter parameter in element.GetOrderedParameters())
             {
                 IXNERIAParameter vizP = new IXNERIAParameter();
                 vizP.Name = parameter.Definition.Name;
@@ -1074,10 +1055,10 @@ namespace Revit2019
                 string groupName=null;
                 // Group labels are cached per parameter group; an empty label falls back to
                 // "默认属性".
-                if(!dictionary_4.TryGetValue(parameter.Definition.ParameterGroup,out groupName))
+                if(!_groupLabels.TryGetValue(parameter.Definition.ParameterGroup,out groupName))
                 {
                     groupName = LabelUtils.GetLabelFor(parameter.Definition.ParameterGroup);
-                    dictionary_4.Add(parameter.Definition.ParameterGroup, groupName);
+                    _groupLabels.Add(parameter.Definition.ParameterGroup, groupName);
                 }
                 if (string.IsNullOrEmpty(groupName))
                 {
@@ -1101,14 +1082,14 @@ namespace Revit2019
             return viz_ElementProperty;
         }
 
-        private void method_21()
+        private void WriteProjectTree()
         {
             ExportProjectTree root = new ExportProjectTree();
             root.TypeName = "Project";
-            root.Name = string_1;
+            root.Name = _projectName;
             // The tree groups exported elements as category, family, family type, then element;
             // missing names were set to "default".
-            foreach (var categoryGroup in list_6.GroupBy(p => p.CategoryName))
+            foreach (var categoryGroup in _elementItems.GroupBy(p => p.CategoryName))
             {
                 ExportProjectTree categoryTree = new ExportProjectTree();
                 categoryTree.Name = categoryGroup.Key;
@@ -1137,7 +1118,7 @@ namespace Revit2019
                     }
                 }
             }
-            jsonFileWriter_0.WriteProjectTree(root);
+            _jsonFileWriter.WriteProjectTree(root);
         }
 
         /// <summary>
@@ -1145,24 +1126,24 @@ namespace Revit2019
         /// </summary>
         private void WriteSpace()
         {
-            iconvertCallBack_0.SetMessage("获取空间信息");
+            _convertCallBack.SetMessage("获取空间信息");
             var spaceFilter = new Autodesk.Revit.DB.Mechanical.SpaceFilter();
-            var collector = new FilteredElementCollector(document_0);
+            var collector = new FilteredElementCollector(_document);
             var spaceLst = collector.WherePasses(spaceFilter).ToElements().ToList<Element>();
-            iconvertCallBack_0.SetMessage("遍历空间信息");
+            _convertCallBack.SetMessage("遍历空间信息");
             foreach (var spaceElem in spaceLst)
             {
-                iconvertCallBack_0.SetMessage(string.Format("正在导出名称为{0}的空间", spaceElem.Name));
+                _convertCallBack.SetMessage(string.Format("正在导出名称为{0}的空间", spaceElem.Name));
                 var lines = spaceElem.Name.Split(' ');
                 ExportSpace spaceData = new ExportSpace();
                 spaceData.Positions = new List<double>();
                 spaceData.Indices = new List<uint>();
                 // The space name is cut at the first space character.
                 spaceData.SpaceName = lines[0];
-                var space = document_0.GetElement(spaceElem.UniqueId) as Autodesk.Revit.DB.Mechanical.Space;
+                var space = _document.GetElement(spaceElem.UniqueId) as Autodesk.Revit.DB.Mechanical.Space;
                 spaceData.SpaceId = space.UniqueId;
-                spaceData.LevelName = (document_0.GetElement(space.LevelId) as Level).Name;
-                SpatialElementGeometryCalculator spatialElementGeometryCalculator = new SpatialElementGeometryCalculator(document_0);
+                spaceData.LevelName = (_document.GetElement(space.LevelId) as Level).Name;
+                SpatialElementGeometryCalculator spatialElementGeometryCalculator = new SpatialElementGeometryCalculator(_document);
                 SpatialElementGeometryResults results;
                 // Spaces whose geometry cannot be computed are skipped.
                 try
@@ -1204,10 +1185,10 @@ namespace Revit2019
                         }
                     }
                 }
-                iconvertCallBack_0.SetMessage(String.Format("正在导出名称为{0}的空间所属构件", spaceElem.Name));
+                _convertCallBack.SetMessage(String.Format("正在导出名称为{0}的空间所属构件", spaceElem.Name));
                 // Contained elements are those on the space's level that intersect its solid.
                 ElementLevelFilter filter = new ElementLevelFilter(space.LevelId);
-                FilteredElementCollector levelFilteredCollector = new FilteredElementCollector(document_0);
+                FilteredElementCollector levelFilteredCollector = new FilteredElementCollector(_document);
                 levelFilteredCollector.WherePasses(filter);
 
                 ElementIntersectsSolidFilter intersectsFilter = new ElementIntersectsSolidFilter(solid);
@@ -1221,7 +1202,7 @@ namespace Revit2019
                 // Parameters are written only for spaces that produced triangles.
                 if (spaceData.Indices.Count > 0)
                 {
-                    iconvertCallBack_0.SetMessage(String.Format("正在导出名称为{0}的空间属性", spaceElem.Name));
+                    _convertCallBack.SetMessage(String.Format("正在导出名称为{0}的空间属性", spaceElem.Name));
                     foreach (Parameter each in spaceElem.GetOrderedParameters())
                     {
                         IXNERIAParameter vizP = new IXNERIAParameter();
@@ -1238,10 +1219,10 @@ namespace Revit2019
                             vizP.Value = each.AsValueString();
                         }
                         string groupName = null;
-                        if (!dictionary_4.TryGetValue(each.Definition.ParameterGroup, out groupName))
+                        if (!_groupLabels.TryGetValue(each.Definition.ParameterGroup, out groupName))
                         {
                             groupName = LabelUtils.GetLabelFor(each.Definition.ParameterGroup);
-                            dictionary_4.Add(each.Definition.ParameterGroup, groupName);
+                            _groupLabels.Add(each.Definition.ParameterGroup, groupName);
                         }
                         if (string.IsNullOrEmpty(groupName))
                         {
@@ -1257,51 +1238,51 @@ namespace Revit2019
                         var viz_P = viz_Group.Parameters.Where(x => x.Name == vizP.Name).FirstOrDefault();
                         if (viz_P == null) viz_Group.Parameters.Add(vizP);
                     }
-                    jsonFileWriter_0.WriteSapce(spaceData);
+                    _jsonFileWriter.WriteSapce(spaceData);
                 }
             }
         }
-        private IXNERIAParameterGroup method_22(ElementItem elementItem_0)
+        private IXNERIAParameterGroup GetRevitGroup(ElementItem elementItem)
         {
-            if (elementItem_0 == null) return null;
+            if (elementItem == null) return null;
 
             IXNERIAParameterGroup group = new IXNERIAParameterGroup();
             group.Name = "Revit";
             var name = new IXNERIAParameter();
             name.Name = "族类别";
-            name.Value = elementItem_0.CategoryName;
+            name.Value = elementItem.CategoryName;
             group.Parameters.Add(name);
 
             var familyName = new IXNERIAParameter();
             familyName.Name = "族";
-            familyName.Value = elementItem_0.FamilyName;
+            familyName.Value = elementItem.FamilyName;
             group.Parameters.Add(familyName);
 
             var familyTypeName = new IXNERIAParameter();
             familyTypeName.Name = "族类型";
-            familyTypeName.Value = elementItem_0.FamilyTypeName;
+            familyTypeName.Value = elementItem.FamilyTypeName;
             group.Parameters.Add(familyTypeName);
 
             return group;
         }
 
-        private ElementItem method_23(Element element_1, string string_2)
+        private ElementItem CreateElementItem(Element element, string globalId)
         {
-            if (element_1 == null) return null;
+            if (element == null) return null;
 
             ElementItem elementItem = new ElementItem();
-            elementItem.Name = element_1.Name;
-            elementItem.GlobalId = string_2;
+            elementItem.Name = element.Name;
+            elementItem.GlobalId = globalId;
             elementItem.CategoryName = "default";
             elementItem.FamilyName = "default";
             elementItem.FamilyTypeName = "default";
-            if (element_1.Category != null)
+            if (element.Category != null)
             {
-                elementItem.CategoryName = element_1.Category.Name;
+                elementItem.CategoryName = element.Category.Name;
             }
-            if (ElementId.InvalidElementId != element_1.GetTypeId())
+            if (ElementId.InvalidElementId != element.GetTypeId())
             {
-                ElementType elementType = stack_2.Peek().GetElement(element_1.GetTypeId()) as ElementType;
+                ElementType elementType = _documents.Peek().GetElement(element.GetTypeId()) as ElementType;
                 if (elementType != null)
                 {
                     elementItem.FamilyName = elementType.FamilyName;
@@ -1310,6 +1291,6 @@ namespace Revit2019
             }
             return elementItem;
         }
-        private AssetSet assetSet_0;
+        private AssetSet _appearanceAssets;
     }
 }
